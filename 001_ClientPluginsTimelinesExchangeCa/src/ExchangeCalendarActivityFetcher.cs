@@ -1,0 +1,65 @@
+using Oblatix.CyveTor.Client.Plugins;
+using Oblatix.CyveTor.Client.Views.DayView;
+using Oblatix.CyveTor.Enums;
+using Oblatix.CyveTor.Plugins.Activities;
+using Oblatix.CyveTor.Plugins.Groups;
+using Oblatix.CyveTor.Plugins.Timelines;
+using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.Helpers;
+using Oblatix.CyveTor.Shared.CyveTorGrammar;
+using Oblatix.CyveTor.Shared.Time;
+using Microsoft.Identity.Client;
+using CyveTor.Office365Calendar;
+using CyveTor.Office365Calendar.Dto;
+using Oblatix.CyveTor.Settings;
+using TimelineCategories = Oblatix.CyveTor.Enums.TimelineCategories;
+using System.Collections.Frozen;
+using System.Collections.Generic;
+using System.Linq;
+using Oblatix.CyveTor.Common.Servers.Repositories;
+using Oblatix.CyveTor.Plugins;
+
+namespace ClientPlugins.Timelines.ExchangeCalendar;
+
+public class ExchangeCalendarActivityFetcher :
+    IActivityFetcher
+{
+    readonly ITimelineEntityFactory _timelineEntityFactory;
+    readonly Office365Credentials _credentials;
+    readonly Office365CalendarService _office365CalendarService;
+    private readonly IPE _iIpe;
+    readonly GlobalAppSettings _globalAppSettings;
+
+    public ExchangeCalendarActivityFetcher(ITimelineEntityFactory timelineEntityFactory,
+        Office365Credentials credentials, Office365CalendarService office365CalenderService,
+        IPE iIpe, GlobalAppSettings globalAppSettings)
+    {
+        _timelineEntityFactory = timelineEntityFactory;
+        _credentials = credentials;
+        _office365CalendarService = office365CalenderService;
+        _iIpe = iIpe;
+        _globalAppSettings = globalAppSettings;
+    }
+
+    public IEnumerable<Activity> Enumerate(Timeline timeline, int startDate, int endDate, string query, 
+        DefaultNodeBehavior defaultNodeBehavior)
+    {
+        foreach (var shift in DayStartShift.GetAllShiftsForRange(startDate, endDate, _globalAppSettings.ShiftStartTime))
+        {
+            int start = shift.Start;
+            int end = shift.End;
+
+            IEnumerable<Activity> activities =
+                from entry in (IEnumerable<ExchangeCalendarEvent>)_office365CalendarService
+                    .ReadEventPerTimeRange(_credentials, start, end).EventListList
+                select new Activity(_timelineEntityFactory.Create<Group>(timeline), entry.Title, entry.StartTime,
+                    entry.EndTime)
+                into act
+                orderby act.EndTime
+                select act;
+
+            foreach (Activity activity in activities)
+                yield return (activity);
+        }
+    }
+}
