@@ -25,6 +25,23 @@ public class InventorRetriever : DocumentRetreiverBase
         return string.Equals(application.ProcessName, "Inventor", StringComparison.OrdinalIgnoreCase);
     }
 
+    protected override DocumentInfo? RetrieveDocument(ApplicationInfo application)
+    {
+        try
+        {
+            var document = RetrieveDocumentInfo();
+            if (document != null)
+            {
+                _updatedDocumentInfo[application.WindowTitle] = document;
+            }
+            return document;
+        }
+        catch (COMException e) when ((uint)e.HResult == RpcServerCallRetryLater)
+        {
+            return _updatedDocumentInfo.GetValueOrDefault(application.WindowTitle);
+        }
+    }
+
     /// <summary>
     /// Retrieves information about the active Inventor document.
     /// </summary>

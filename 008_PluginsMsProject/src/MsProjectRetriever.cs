@@ -24,6 +24,21 @@ public class MsProjectRetriever : DocumentRetreiverBase
         return string.Equals(application.ProcessName, "winproj", System.StringComparison.OrdinalIgnoreCase);
     }
 
+    protected override DocumentInfo? RetrieveDocument(ApplicationInfo application)
+    {
+        try
+        {
+            var document = getProjectInfo();
+            if (document != null)
+                _cache[application.WindowTitle] = document;
+            return document;
+        }
+        catch (System.Runtime.InteropServices.COMException e) when ((uint)e.HResult == RPC_E_SERVERCALL_RETRYLATER)
+        {
+            return _cache.GetValueOrDefault(application.WindowTitle);
+        }
+    }
+
     private DocumentInfo? getProjectInfo()
     {
         dynamic comObject = null;

@@ -14,8 +14,38 @@ public class VisioRetriever : DocumentRetreiverBase
 
     protected override bool CheckForProcess(ApplicationInfo application)
     {
-        return string.Equals(application.ProcessName, "VISIO.exe", StringComparison.OrdinalIgnoreCase);
+        return string.Equals(application.ProcessName, "VISIO", StringComparison.OrdinalIgnoreCase);
     }
-    
+
+    protected override DocumentInfo? RetrieveDocument(ApplicationInfo application)
+    {
+        dynamic? visioApplication = null;
+        try
+        {
+            visioApplication = MarshalEx.GetActiveObject("Visio.Application");
+            var activeDocument = ReflectionDynamicWrapperExtension.AsDynamicWrapper(visioApplication).ActiveDocument;
+            string? fullName = ReflectionDynamicWrapperExtension.AsDynamicWrapper(activeDocument).FullName;
+            if (string.IsNullOrEmpty(fullName))
+                return null;
+            var document = new DocumentInfo
+            {
+                DocumentGroupName = System.IO.Path.GetFileName(fullName),
+                DocumentName = fullName,
+                DocumentType = "Visio"
+            };
+            shapeCache[application.WindowTitle] = document;
+            return document;
+        }
+        catch (System.Runtime.InteropServices.COMException e) when ((uint)e.HResult == RPC_E_SERVERCALL_RETRYLATER)
+        {
+            return shapeCache.GetValueOrDefault(application.WindowTitle);
+        }
+        finally
+        {
+            if (visioApplication != null)
+                System.Runtime.InteropServices.Marshal.ReleaseComObject(visioApplication);
+        }
+    }
+
     private readonly Dictionary<string, DocumentInfo?> shapeCache = new();
 }

@@ -1,0 +1,50 @@
+// Stand-in for the host application: runs the plug-ins' jobs from the command line.
+using System.Text.Json;
+using CyveTor.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+using PluginHost;
+
+var arguments = args.ToList();
+var dataDir = TakeOption(arguments, "--data") ?? Path.Combine(Path.GetTempPath(), "CyveTorPluginHost");
+var settingsFile = TakeOption(arguments, "--settings");
+var settings = settingsFile == null
+    ? new Dictionary<string, object?>()
+    : JsonSerializer.Deserialize<Dictionary<string, object?>>(File.ReadAllText(settingsFile))!;
+
+if (arguments.Count == 0)
+{
+    Console.Error.WriteLine("usage: PluginHost [--settings FILE.json] [--data DIR] plugins | document PROCESS TITLE [PID]");
+    return 2;
+}
+
+using var composition = new PluginComposition(Path.GetFullPath(dataDir), settings);
+var output = Console.Out;
+switch (arguments[0])
+{
+    case "plugins":
+        Commands.Plugins(composition, output);
+        return 0;
+    case "document" when arguments.Count >= 3:
+        var application = new ApplicationInfo
+        {
+            ProcessName = arguments[1],
+            WindowTitle = arguments[2],
+            ProcessId = arguments.Count > 3 ? int.Parse(arguments[3]) : Environment.ProcessId
+        };
+        Commands.Document(composition, application, output);
+        return 0;
+    default:
+        Console.Error.WriteLine("unknown command: " + string.Join(' ', arguments));
+        return 2;
+}
+
+static string? TakeOption(List<string> arguments, string name)
+{
+    var index = arguments.IndexOf(name);
+    if (index < 0 || index + 1 >= arguments.Count)
+    {
+        return null;
+    }
+    var value = arguments[index + 1];
+    arguments.RemoveRange(index, 2);
+    return value;
+}

@@ -1,0 +1,34 @@
+using CyveTor.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+using PluginHost;
+
+namespace Tests;
+
+/// <summary>Runs the PluginHost's composition on a data folder of the test's own.</summary>
+public sealed class Host : IDisposable
+{
+    public Host(IDictionary<string, object?>? settings = null)
+    {
+        DataDir = Directory.CreateTempSubdirectory("plugin-host-").FullName;
+        Composition = new PluginComposition(DataDir, settings ?? new Dictionary<string, object?>());
+    }
+
+    public string DataDir { get; }
+
+    public PluginComposition Composition { get; }
+
+    public string[] Document(string process, string title, int processId = 1)
+    {
+        var output = new StringWriter();
+        Commands.Document(Composition, new ApplicationInfo { ProcessName = process, WindowTitle = title, ProcessId = processId }, output);
+        return Lines(output);
+    }
+
+    public static string[] Lines(StringWriter output) =>
+        output.ToString().Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
+
+    public void Dispose()
+    {
+        Composition.Dispose();
+        Directory.Delete(DataDir, true);
+    }
+}
