@@ -8,9 +8,13 @@ public sealed class Host : IDisposable
 {
     public Host(IDictionary<string, object?>? settings = null)
     {
-        DataDir = Directory.CreateTempSubdirectory("plugin-host-").FullName;
+        // The data folder sits one level down, as the rules watcher also watches the folder above it.
+        Root = Directory.CreateTempSubdirectory("plugin-host-").FullName;
+        DataDir = Path.Combine(Root, "data");
         Composition = new PluginComposition(DataDir, settings ?? new Dictionary<string, object?>());
     }
+
+    public string Root { get; }
 
     public string DataDir { get; }
 
@@ -29,6 +33,6 @@ public sealed class Host : IDisposable
     public void Dispose()
     {
         Composition.Dispose();
-        Directory.Delete(DataDir, true);
+        Directory.Delete(Root, true);
     }
 }

@@ -19,6 +19,7 @@ public sealed class PluginComposition : IDisposable
         "Plugins.AutoDeskInventor",
         "Plugins.MsProject",
         "Plugins.Visio",
+        "Plugins.CustomTitle",
     ];
 
     private readonly IContainer _container;

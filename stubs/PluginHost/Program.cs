@@ -4,7 +4,7 @@ using CyveTor.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using PluginHost;
 
 var arguments = args.ToList();
-var dataDir = TakeOption(arguments, "--data") ?? Path.Combine(Path.GetTempPath(), "CyveTorPluginHost");
+var dataDir = TakeOption(arguments, "--data") ?? Path.Combine(Path.GetTempPath(), "CyveTorPluginHost", "data");
 var settingsFile = TakeOption(arguments, "--settings");
 var settings = settingsFile == null
     ? new Dictionary<string, object?>()
