@@ -1,4 +1,6 @@
 using CyveTor.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+using System.Text.Json;
+using Oblatix.CyveTor.Plugins.Timelines;
 using PluginHost;
 
 namespace Tests;
@@ -24,6 +26,21 @@ public sealed class Host : IDisposable
     {
         var output = new StringWriter();
         Commands.Document(Composition, new ApplicationInfo { ProcessName = process, WindowTitle = title, ProcessId = processId }, output);
+        return Lines(output);
+    }
+
+    /// <summary>Writes a timeline file and loads it as the PluginHost does.</summary>
+    public Timeline Timeline(object file)
+    {
+        var fileName = Path.Combine(Root, Guid.NewGuid() + ".json");
+        File.WriteAllText(fileName, JsonSerializer.Serialize(file, JsonSerializerOptions.Web));
+        return Composition.LoadTimeline(fileName);
+    }
+
+    public string[] Activities(Timeline timeline, string from, string to)
+    {
+        var output = new StringWriter();
+        Commands.Activities(Composition, timeline, DateTime.Parse(from), DateTime.Parse(to), output);
         return Lines(output);
     }
 

@@ -1,5 +1,8 @@
 // Stand-in for the host application's use of the plug-ins: one line of text per result.
 using CyveTor.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+using Oblatix.CyveTor.Plugins.Activities;
+using Oblatix.CyveTor.Plugins.Timelines;
+using Oblatix.CyveTor.Shared.CyveTorGrammar;
 
 namespace PluginHost;
 
@@ -11,11 +14,42 @@ public static class Commands
         {
             output.WriteLine("plugin: " + plugin.GetType().FullName);
         }
+        var registry = composition.Registry;
+        foreach (var (name, type) in registry.TimelineTypes)
+        {
+            output.WriteLine($"timeline type: {name} ({type.GetDefaultDisplayName()}, several instances: {type.AllowMultipleInstances})");
+        }
+        foreach (var (name, factory) in registry.TimelineFactories)
+        {
+            output.WriteLine($"timeline factory: {name} -> {factory().GetType().FullName}");
+        }
+        foreach (var (name, sourceType) in registry.SourceTypes)
+        {
+            output.WriteLine($"source type: {name} ({sourceType.GetTitle()})");
+        }
+        foreach (var (name, fetcher) in registry.ActivityFetchers)
+        {
+            output.WriteLine($"activity fetcher: {name} -> {fetcher.GetType().FullName}");
+        }
         foreach (var retriever in composition.DocumentRetrievers)
         {
             output.WriteLine("document retriever: " + retriever.GetType().FullName);
         }
     }
+
+    /// <summary>The activities that the fetcher registered for the timeline's type gives for days from..to.</summary>
+    public static void Activities(PluginComposition composition, Timeline timeline, DateTime from, DateTime to, TextWriter output)
+    {
+        var fetcher = composition.Registry.ActivityFetchers[timeline.TypeName];
+        foreach (var activity in fetcher.Enumerate(timeline, (int)from.ToOADate(), (int)to.ToOADate(), string.Empty, DefaultNodeBehavior.Include))
+        {
+            output.WriteLine(Line(activity));
+        }
+    }
+
+    public static string Line(Activity activity) =>
+        $"{activity.StartTime:yyyy-MM-dd HH:mm} - {activity.EndTime:yyyy-MM-dd HH:mm} | {activity.Group.DisplayName} #{activity.Group.Color:X6} | {activity.DisplayName}"
+        + (activity.IsActive ? "" : " | inactive");
 
     public static void Document(PluginComposition composition, ApplicationInfo application, TextWriter output)
     {

@@ -1,11 +1,16 @@
 // Stand-in for the host application's plug-in loading: the container with the host's services,
 // every plug-in's IServiceConfigurator and every [Plugin] class.
 using System.Reflection;
+using System.Text.Json;
 using Autofac;
 using Autofac.Extensions.DependencyInjection;
 using CyveTor;
 using CyveTor.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using Microsoft.Extensions.DependencyInjection;
+using Oblatix.CyveTor.Client.Plugins;
+using Oblatix.CyveTor.Common;
+using Oblatix.CyveTor.Plugins;
+using Oblatix.CyveTor.Plugins.Timelines;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Plugins;
 using Oblatix.CyveTor.Shared.Plugins.ServiceProviders.Manager;
@@ -20,6 +25,7 @@ public sealed class PluginComposition : IDisposable
         "Plugins.MsProject",
         "Plugins.Visio",
         "Plugins.CustomTitle",
+        "CyveTor.ClientPlugins.Timelines.FileSource",
     ];
 
     private readonly IContainer _container;
@@ -33,11 +39,16 @@ public sealed class PluginComposition : IDisposable
         var services = new ServiceCollection();
         services.AddSingleton(Settings);
         services.AddLogging();
+        services.AddSingleton(Registry);
+        services.AddSingleton<ITimelineTypeRegistry>(Registry);
+        services.AddSingleton<ISourceTypeRegistry>(Registry);
+        services.AddSingleton<ITimelineEntityFactory>(Registry);
+        services.AddSingleton<ITranslator, Translator>();
 
-        var assemblies = PluginAssemblyNames.Select(Assembly.Load).ToArray();
-        foreach (var assembly in assemblies)
+        var contexts = PluginAssemblyNames.Select(Assembly.Load).ToDictionary(a => a,
+            a => new PluginContext(Path.GetDirectoryName(a.Location)!, dataDir, a.GetName().Name!));
+        foreach (var (assembly, context) in contexts)
         {
-            var context = new PluginContext(Path.GetDirectoryName(assembly.Location)!, dataDir, assembly.GetName().Name!);
             foreach (var type in assembly.GetTypes().Where(t => typeof(IServiceConfigurator).IsAssignableFrom(t) && !t.IsAbstract))
             {
                 var configurator = (IServiceConfigurator)ActivatorUtilities.CreateInstance(new ContextProvider(context), type);
@@ -50,10 +61,14 @@ public sealed class PluginComposition : IDisposable
         _container = builder.Build();
         Services = new AutofacServiceProvider(_container);
 
-        Plugins = assemblies
-            .SelectMany(a => a.GetTypes())
-            .Where(t => t.GetCustomAttribute<PluginAttribute>() != null)
-            .Select(t => ActivatorUtilities.CreateInstance(Services, t))
+        // Each plug-in class is created in a scope that also knows its plug-in's context.
+        Plugins = contexts
+            .SelectMany(c => c.Key.GetTypes().Where(t => t.GetCustomAttribute<PluginAttribute>() != null)
+                .Select(t => _container.BeginLifetimeScope(b =>
+                {
+                    b.RegisterInstance(c.Value).ExternallyOwned();
+                    b.RegisterType(t).ExternallyOwned();
+                }).Resolve(t)))
             .ToList();
     }
 
@@ -61,12 +76,28 @@ public sealed class PluginComposition : IDisposable
 
     public IServiceProvider Services { get; }
 
+    public TimelineRegistry Registry { get; } = new();
+
     public IReadOnlyList<object> Plugins { get; }
 
     /// <summary>The document retrievers in the order the tracker asks them.</summary>
     public IEnumerable<IDocumentRetreiver> DocumentRetrievers =>
         Services.GetServices<IDocumentRetreiver>()
             .OrderBy(r => r.GetType().GetCustomAttribute<DocumentRetreiverAttribute>()?.CallOrder ?? 0);
+
+    /// <summary>Reads a timeline file (type, name, source address, properties) and creates the timeline
+    /// through the factory registered for its type.</summary>
+    public Timeline LoadTimeline(string fileName)
+    {
+        var file = JsonSerializer.Deserialize<TimelineFile>(File.ReadAllText(fileName), JsonSerializerOptions.Web)!;
+        var timeline = Registry.Create(file.Type, file.Name ?? file.Type);
+        timeline.SourceAddress = file.SourceAddress!;
+        foreach (var (key, value) in file.Properties ?? [])
+        {
+            timeline.Properties[key] = value;
+        }
+        return timeline;
+    }
 
     public void Dispose()
     {
@@ -76,6 +107,8 @@ public sealed class PluginComposition : IDisposable
         }
         _container.Dispose();
     }
+
+    private sealed record TimelineFile(string Type, string? Name, string? SourceAddress, Dictionary<string, JsonElement>? Properties);
 
     private sealed class ContextProvider(PluginContext context) : IServiceProvider
     {

@@ -1,4 +1,5 @@
 // Stand-in for the host application: runs the plug-ins' jobs from the command line.
+using System.Globalization;
 using System.Text.Json;
 using CyveTor.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using PluginHost;
@@ -10,32 +11,39 @@ var settings = settingsFile == null
     ? new Dictionary<string, object?>()
     : JsonSerializer.Deserialize<Dictionary<string, object?>>(File.ReadAllText(settingsFile))!;
 
-if (arguments.Count == 0)
-{
-    Console.Error.WriteLine("usage: PluginHost [--settings FILE.json] [--data DIR] plugins | document PROCESS TITLE [PID]");
-    return 2;
-}
-
 using var composition = new PluginComposition(Path.GetFullPath(dataDir), settings);
 var output = Console.Out;
-switch (arguments[0])
+try
 {
-    case "plugins":
-        Commands.Plugins(composition, output);
-        return 0;
-    case "document" when arguments.Count >= 3:
-        var application = new ApplicationInfo
-        {
-            ProcessName = arguments[1],
-            WindowTitle = arguments[2],
-            ProcessId = arguments.Count > 3 ? int.Parse(arguments[3]) : Environment.ProcessId
-        };
-        Commands.Document(composition, application, output);
-        return 0;
-    default:
-        Console.Error.WriteLine("unknown command: " + string.Join(' ', arguments));
-        return 2;
+    switch (arguments.FirstOrDefault())
+    {
+        case "plugins":
+            Commands.Plugins(composition, output);
+            return 0;
+        case "activities" when arguments.Count >= 4:
+            Commands.Activities(composition, composition.LoadTimeline(arguments[1]), Date(arguments[2]), Date(arguments[3]), output);
+            return 0;
+        case "document" when arguments.Count >= 3:
+            var application = new ApplicationInfo
+            {
+                ProcessName = arguments[1],
+                WindowTitle = arguments[2],
+                ProcessId = arguments.Count > 3 ? int.Parse(arguments[3]) : Environment.ProcessId
+            };
+            Commands.Document(composition, application, output);
+            return 0;
+        default:
+            Console.Error.WriteLine("usage: PluginHost [--settings FILE.json] [--data DIR] plugins | activities TIMELINE.json FROM TO | document PROCESS TITLE [PID]");
+            return 2;
+    }
 }
+catch (Exception e)
+{
+    Console.Error.WriteLine("error: " + (e is AggregateException aggregate ? aggregate.GetBaseException() : e).Message);
+    return 1;
+}
+
+static DateTime Date(string text) => DateTime.Parse(text, CultureInfo.InvariantCulture);
 
 static string? TakeOption(List<string> arguments, string name)
 {

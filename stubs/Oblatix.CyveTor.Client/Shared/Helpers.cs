@@ -1,16 +1,19 @@
 // Stand-in for the host client's shared helpers.
 using System.Text.Json;
+using System.Text.Json.Serialization;
 
 namespace Oblatix.CyveTor.Shared.Helpers
 {
     public static class ValueConverter
     {
+        private static readonly JsonSerializerOptions Options = new(JsonSerializerOptions.Web) { Converters = { new JsonStringEnumConverter() } };
+
         /// <summary>Converts a stored value (also a JSON value) to T.</summary>
         public static T To<T>(object? value) => value switch
         {
             null => default!,
             T typed => typed,
-            _ => JsonSerializer.Deserialize<T>(JsonSerializer.Serialize(value))!
+            _ => JsonSerializer.Deserialize<T>(JsonSerializer.Serialize(value, Options), Options)!
         };
     }
 
@@ -41,5 +44,61 @@ namespace Oblatix.CyveTor.Shared.Logging
         public static void WriteError(Exception exception) => Console.Error.WriteLine("error: " + exception.Message);
 
         public static void WriteInfo(string format, params object[] args) => Console.Error.WriteLine(string.Format(format, args));
+    }
+}
+
+namespace Oblatix.CyveTor.Shared.Helpers
+{
+    public static class ColorHelper
+    {
+        /// <summary>A colour as 0xRRGGBB.</summary>
+        public static int RgbValuesToColor(int red, int green, int blue) => (red << 16) | (green << 8) | blue;
+    }
+
+    public static class RandomColorGenerator
+    {
+        /// <summary>A colour picked from the name, so one name always gets the same colour.</summary>
+        public static int GetRandomColor(string name)
+        {
+            var seed = name.Aggregate(17, (hash, c) => unchecked(hash * 31 + c));
+            var random = new Random(seed);
+            return ColorHelper.RgbValuesToColor(random.Next(256), random.Next(256), random.Next(256));
+        }
+    }
+}
+
+namespace Oblatix.CyveTor.Shared.Reporting.ActivityReport
+{
+    public static class PluginDescriptionExtensions
+    {
+        public static string GetPluginDetailsDescription(this string title, string? description = null) =>
+            string.IsNullOrEmpty(description) || description == title ? title : title + Environment.NewLine + description;
+
+        public static string GetPluginTooltipDescription(this string title, string? description = null) =>
+            title.GetPluginDetailsDescription(description);
+    }
+}
+
+namespace Oblatix.CyveTor.Common.Localization
+{
+    /// <summary>Translations of the client; here every key stands for itself.</summary>
+    public class Translation
+    {
+        public static Translation Current { get; } = new();
+
+        public string this[string key] => key;
+    }
+}
+
+namespace Oblatix.CyveTor.Common
+{
+    public interface ITranslator
+    {
+        string GetTranslation(string key);
+    }
+
+    public class Translator : ITranslator
+    {
+        public string GetTranslation(string key) => Localization.Translation.Current[key];
     }
 }

@@ -1,0 +1,4 @@
+namespace CyveTor.ClientPlugins.Timelines.FileSource
+{
+    public record CsvLine(long LineNumber, string[] Columns);
+}

@@ -1,0 +1,154 @@
+// Stand-in for the host client's timeline model: timelines, their entities and the registries plug-ins fill.
+using System.Collections.Concurrent;
+using Oblatix.CyveTor.Plugins.Timelines;
+using Oblatix.CyveTor.Shared.Helpers;
+
+namespace Oblatix.CyveTor.Plugins.Timelines
+{
+    public class TimelineType
+    {
+        private readonly Func<string> _getDisplayName;
+
+        public TimelineType(string spec, string typeName, Func<string> getDisplayName)
+        {
+            Spec = spec;
+            TypeName = typeName;
+            _getDisplayName = getDisplayName;
+        }
+
+        public string Spec { get; }
+        public string TypeName { get; }
+        public bool AllowMultipleInstances { get; private set; }
+
+        public TimelineType WithAllowMultipleInstances(bool allowMultipleInstances)
+        {
+            AllowMultipleInstances = allowMultipleInstances;
+            return this;
+        }
+
+        public string GetDefaultDisplayName() => _getDisplayName();
+    }
+
+    public class Timeline
+    {
+        public Timeline(TimelineType timelineType, string typeName, string? genericTypeName, Func<Timeline, string>? getDefaultDisplayName)
+        {
+            TimelineType = timelineType;
+            TypeName = typeName;
+            GenericTypeName = genericTypeName;
+            DisplayName = getDefaultDisplayName?.Invoke(this) ?? typeName;
+        }
+
+        public TimelineType TimelineType { get; }
+        public string TypeName { get; }
+        public string? GenericTypeName { get; }
+        public string DisplayName { get; set; }
+        public string SourceTypeName { get; set; }
+        public string SourceAddress { get; set; }
+        public string TimelineKey { get; set; } = Guid.NewGuid().ToString("N");
+        public TimeSpan UpdateInterval { get; set; }
+        public DateTime Timestamp { get; set; }
+
+        /// <summary>The timeline's own settings, by key.</summary>
+        public IDictionary<string, object> Properties { get; } = new ConcurrentDictionary<string, object>();
+
+        protected T GetPropertyValueOrDefault<T>(string key) =>
+            Properties.TryGetValue(key, out var value) ? ValueConverter.To<T>(value) : default!;
+    }
+}
+
+namespace Oblatix.CyveTor.Plugins.Groups
+{
+    public class Group
+    {
+        public int GroupId { get; set; }
+        public string DisplayName { get; set; }
+        public string DisplayKey { get; set; }
+        public string SourceId { get; set; }
+        public int Color { get; set; }
+    }
+}
+
+namespace Oblatix.CyveTor.Plugins.Activities
+{
+    using Oblatix.CyveTor.Plugins.Groups;
+
+    public class Activity
+    {
+        public Activity()
+        {
+        }
+
+        public Activity(Group group, string displayName, DateTime startTime, DateTime endTime)
+        {
+            Group = group;
+            DisplayName = displayName;
+            StartTime = startTime;
+            EndTime = endTime;
+        }
+
+        public int ActivityId { get; set; }
+        public string SourceId { get; set; }
+        public string? DisplayName { get; set; }
+        public string DetailsDescription { get; set; }
+        public string TooltipDescription { get; set; }
+        public Group Group { get; set; }
+        public DateTime StartTime { get; set; }
+        public DateTime EndTime { get; set; }
+        public bool IsActive { get; set; } = true;
+    }
+}
+
+namespace Oblatix.CyveTor.Plugins
+{
+    public interface ITimelineEntityFactory
+    {
+        T Create<T>(Timeline timeline);
+    }
+}
+
+namespace Oblatix.CyveTor.Shared.CyveTorGrammar
+{
+    public enum DefaultNodeBehavior
+    {
+        Include,
+        Exclude
+    }
+}
+
+namespace Oblatix.CyveTor.Client.Plugins
+{
+    using Oblatix.CyveTor.Plugins.Activities;
+    using Oblatix.CyveTor.Shared.CyveTorGrammar;
+
+    public interface IActivityFetcher
+    {
+        IEnumerable<Activity> Enumerate(Timeline timeline, int startDate, int endDate, string query, DefaultNodeBehavior defaultNodeBehavior);
+    }
+
+    public class SourceType
+    {
+        public SourceType(string name, Func<string> getTitle, int order)
+        {
+            Name = name;
+            GetTitle = getTitle;
+            Order = order;
+        }
+
+        public string Name { get; }
+        public Func<string> GetTitle { get; }
+        public int Order { get; }
+    }
+
+    public interface ITimelineTypeRegistry
+    {
+        void RegisterTimelineFactory(string typeName, Func<Timeline> factory);
+        void RegisterTimeline(TimelineType timelineType);
+    }
+
+    public interface ISourceTypeRegistry
+    {
+        void RegisterActivityFetcher(string typeName, IActivityFetcher fetcher);
+        void RegisterSourceType(SourceType sourceType);
+    }
+}
