@@ -27,11 +27,8 @@ public class FileSourceTests
     public void PluginsListsTheFileTimeline()
     {
         using var host = new Host();
-        var output = new StringWriter();
 
-        PluginHost.Commands.Plugins(host.Composition, output);
-
-        var lines = Host.Lines(output);
+        var lines = host.Plugins();
         Assert.Contains("timeline type: CyveTor/FileSource (CyveTor.Plugin.FileSource.Name, several instances: True)", lines);
         Assert.Contains("timeline factory: CyveTor/FileSource -> CyveTor.ClientPlugins.Timelines.FileSource.Wizard.FileSourceTimeline", lines);
         Assert.Contains("source type: CyveTor/FileSource (CyveTor.Plugin.FileSource.NewTitle)", lines);
@@ -76,7 +73,7 @@ public class FileSourceTests
     }
 
     [Fact]
-    public void TheCacheKeepsRowsUntilSizeWriteTimeOrSettingsChange()
+    public async Task TheCacheKeepsRowsUntilSizeWriteTimeOrSettingsChange()
     {
         using var host = new Host();
         var service = host.Composition.Services.GetRequiredService<FileSourceService>();
@@ -84,21 +81,21 @@ public class FileSourceTests
         using var subscription = host.Composition.Services.GetRequiredService<IObservable<FileSourceCacheUpdated>>()
             .Subscribe(u => updates.Add(u.FileSource));
         var fileName = WriteCsv(host, "2026-03-02 09:00;2026-03-02 10:00;A;");
-        var first = service.LoadItemsAsync(fileName, Settings, default).Result;
+        var first = (await service.LoadItemsAsync(fileName, Settings, default));
 
-        Assert.Same(first, service.LoadItemsAsync(fileName, Settings with { }, default).Result);
+        Assert.Same(first, (await service.LoadItemsAsync(fileName, Settings with { }, default)));
         Assert.Equal([fileName], updates);
 
-        var otherSettings = service.LoadItemsAsync(fileName, Settings with { TitleColumn = 3 }, default).Result;
+        var otherSettings = (await service.LoadItemsAsync(fileName, Settings with { TitleColumn = 3 }, default));
         Assert.NotSame(first, otherSettings);
 
         File.SetLastWriteTimeUtc(fileName, DateTime.UtcNow.AddMinutes(1));
-        var touched = service.LoadItemsAsync(fileName, Settings, default).Result;
+        var touched = (await service.LoadItemsAsync(fileName, Settings, default));
         Assert.NotSame(first, touched);
         Assert.Equal("A", touched.Single().Title);
 
         File.AppendAllLines(fileName, ["2026-03-02 11:00;2026-03-02 12:00;B;"]);
-        Assert.Equal(["A", "B"], service.LoadItemsAsync(fileName, Settings, default).Result.Select(e => e.Title));
+        Assert.Equal(["A", "B"], (await service.LoadItemsAsync(fileName, Settings, default)).Select(e => e.Title));
         Assert.Equal(4, updates.Count);
     }
 }

@@ -44,6 +44,20 @@ public sealed class Host : IDisposable
         return Lines(output);
     }
 
+    public string[] DayView(Timeline timeline, string from, string to)
+    {
+        var output = new StringWriter();
+        Commands.DayView(Composition, timeline, DateTime.Parse(from), DateTime.Parse(to), output);
+        return Lines(output);
+    }
+
+    public string[] Plugins()
+    {
+        var output = new StringWriter();
+        Commands.Plugins(Composition, output);
+        return Lines(output);
+    }
+
     public static string[] Lines(StringWriter output) =>
         output.ToString().Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
 

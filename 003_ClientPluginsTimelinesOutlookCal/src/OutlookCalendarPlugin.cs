@@ -2,6 +2,10 @@ using Oblatix.CyveTor.Plugins;
 using Oblatix.CyveTor.Plugins.Activities;
 using Oblatix.CyveTor.Plugins.Timelines;
 using System.Collections.Concurrent;
+using Oblatix.CyveTor.Client.Plugins;
+using Oblatix.CyveTor.Common;
+using Oblatix.CyveTor.Shared.Plugins.ServiceProviders.Manager;
+using ClientPlugins.Timelines.OutlookCalendar.Wizard;
 
 namespace ClientPlugins.Timelines.OutlookCalendar
 {
@@ -24,34 +28,41 @@ namespace ClientPlugins.Timelines.OutlookCalendar
         public const string TimelineTypeName = "CyveTor/OutlookCalendar";
 
         /// <summary>
-        /// The event handler when this plugin tries to register itself.
+        /// Registers this plugin when the host creates it.
         /// </summary>
-        /// <param name="context">The plugin context.</param>
-        private void OnPluginCreate(IPluginContext context)
+        public OutlookCalendarPlugin(
+            ITranslator translator,
+            ITimelineTypeRegistry timelineTypeRegistry,
+            ISourceTypeRegistry sourceTypeRegistry,
+            PluginContext pluginContext,
+            OutlookCalendarDayViewLoader loader,
+            Func<AddOutlookCalendarSourceTimelineViewModel> createAddOutlookCalendarSourceTimelineViewModel,
+            OutlookCalendarActivityFetcher outlookCalendarActivityFetcher)
         {
-            // The timeline type is registered first because the source type's factory below
-            // captures it; both use the same type and generic names.
-            var timelineType = context.ComputerTimelineType.TimelineTypes.Register(
-                OutlookCalendarTimeline.Prefix,
-                typeName: TimelineTypeName,
-                genericTypeName: SourceTypeName,
-                getDefaultDisplayName: a => a.TimelineType.GetDefaultDisplayName());
+            // The timeline type is registered first because the factory below captures it; both use
+            // the same type and generic names.
+            var timelineType = new TimelineType(pluginContext.Spec, TimelineTypeName, () => translator.GetTranslation(OutlookCalendarNameFieldName));
 
             // Each call to the factory builds a new timeline bound to the timeline type registered
             // above, with the same naming rules.
-            var sourceType = context.ComputerTimelineType.SourceTypes.Register(
-                SourceTypeName,
-                createTimelineType: () => new OutlookCalendarTimeline(
+            timelineTypeRegistry.RegisterTimelineFactory(TimelineTypeName,
+                () => new OutlookCalendarTimeline(
                     timelineType: timelineType,
                     typeName: TimelineTypeName,
                     genericTypeName: SourceTypeName,
                     getDefaultDisplayName: a => a.TimelineType.GetDefaultDisplayName()));
+            timelineTypeRegistry.RegisterTimeline(timelineType);
 
-            // Activities for this source are fetched through a SingleGroupActivity instance made
-            // for each request.
-            var sourceService = context.ComputerTimelineType.SourceServices.Register(
-                SourceTypeName,
-                createActivityFetcher: () => new SingleGroupActivity());
+            // Activities for this source are created as SingleGroupActivity instances.
+            timelineTypeRegistry.RegisterTimelineEntityFactory<SingleGroupActivity>(
+                TimelineTypeName,
+                () => new SingleGroupActivity());
+
+            sourceTypeRegistry.RegisterDayViewLoader(TimelineTypeName, loader);
+            sourceTypeRegistry.RegisterAddTimelineViewModelFactory(TimelineTypeName, createAddOutlookCalendarSourceTimelineViewModel);
+            sourceTypeRegistry.RegisterActivityFetcher(TimelineTypeName, outlookCalendarActivityFetcher);
+            sourceTypeRegistry.RegisterSourceType(
+                new SourceType(SourceTypeName, () => translator.GetTranslation(OutlookCalendarNameFieldName), 1));
         }
     }
 

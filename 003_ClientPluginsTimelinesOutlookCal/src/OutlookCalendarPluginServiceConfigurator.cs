@@ -10,5 +10,6 @@ public class OutlookCalendarPluginServiceConfigurator : CyveTor.IServiceConfigur
         // timeline.
         services.AddSingleton<OutlookCalendarDayViewLoader>();
         services.AddSingleton<OutlookCalendarActivityFetcher>();
+        services.AddTransient<Wizard.AddOutlookCalendarSourceTimelineViewModel>();
     }
 }

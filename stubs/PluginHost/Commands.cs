@@ -1,5 +1,6 @@
 // Stand-in for the host application's use of the plug-ins: one line of text per result.
 using CyveTor.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+using Oblatix.CyveTor.Client.Views.DayView;
 using Oblatix.CyveTor.Plugins.Activities;
 using Oblatix.CyveTor.Plugins.Timelines;
 using Oblatix.CyveTor.Shared.CyveTorGrammar;
@@ -23,6 +24,18 @@ public static class Commands
         {
             output.WriteLine($"timeline factory: {name} -> {factory().GetType().FullName}");
         }
+        foreach (var (name, factory) in registry.TimelineEntityFactories)
+        {
+            output.WriteLine($"entity factory: {name} -> {factory().GetType().FullName}");
+        }
+        foreach (var (name, loader) in registry.DayViewLoaders)
+        {
+            output.WriteLine($"day view loader: {name} -> {loader.GetType().FullName}");
+        }
+        foreach (var (name, factory) in registry.AddTimelineViewModelFactories)
+        {
+            output.WriteLine($"add timeline page: {name} -> {factory.Method.ReturnType.FullName}");
+        }
         foreach (var (name, sourceType) in registry.SourceTypes)
         {
             output.WriteLine($"source type: {name} ({sourceType.GetTitle()})");
@@ -42,6 +55,29 @@ public static class Commands
     {
         var fetcher = composition.Registry.ActivityFetchers[timeline.TypeName];
         foreach (var activity in fetcher.Enumerate(timeline, (int)from.ToOADate(), (int)to.ToOADate(), string.Empty, DefaultNodeBehavior.Include))
+        {
+            output.WriteLine(Line(activity));
+        }
+    }
+
+    /// <summary>What the day view loader registered for the timeline's type loads for from..to: its activities,
+    /// or the error it reports for the timeline.</summary>
+    public static void DayView(PluginComposition composition, Timeline timeline, DateTime from, DateTime to, TextWriter output)
+    {
+        var done = new TaskCompletionSource<(Dictionary<Timeline, DayViewLoadResult>? Results, Exception? Error)>();
+        composition.Registry.DayViewLoaders[timeline.TypeName].BeginLoad(new Dictionary<Timeline, object> { [timeline] = null! }, from, to,
+            (results, error) => done.TrySetResult((results, error)));
+        if (!done.Task.Wait(TimeSpan.FromMinutes(1)))
+        {
+            throw new TimeoutException("The day view loader did not complete.");
+        }
+        var (loaded, loadError) = done.Task.Result;
+        if (loadError != null)
+        {
+            output.WriteLine("error: " + loadError.Message);
+            return;
+        }
+        foreach (var activity in loaded![timeline].Activities)
         {
             output.WriteLine(Line(activity));
         }

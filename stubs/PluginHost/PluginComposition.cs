@@ -8,6 +8,7 @@ using CyveTor;
 using CyveTor.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using Microsoft.Extensions.DependencyInjection;
 using Oblatix.CyveTor.Client.Plugins;
+using Oblatix.CyveTor.Client.Views;
 using Oblatix.CyveTor.Common;
 using Oblatix.CyveTor.Plugins;
 using Oblatix.CyveTor.Plugins.Timelines;
@@ -26,6 +27,7 @@ public sealed class PluginComposition : IDisposable
         "Plugins.Visio",
         "Plugins.CustomTitle",
         "CyveTor.ClientPlugins.Timelines.FileSource",
+        "ClientPlugins.Timelines.OutlookCalendar",
     ];
 
     private readonly IContainer _container;
@@ -43,13 +45,14 @@ public sealed class PluginComposition : IDisposable
         services.AddSingleton<ITimelineTypeRegistry>(Registry);
         services.AddSingleton<ISourceTypeRegistry>(Registry);
         services.AddSingleton<ITimelineEntityFactory>(Registry);
+        services.AddSingleton<ITimelineFactory>(Registry);
         services.AddSingleton<ITranslator, Translator>();
 
         var contexts = PluginAssemblyNames.Select(Assembly.Load).ToDictionary(a => a,
             a => new PluginContext(Path.GetDirectoryName(a.Location)!, dataDir, a.GetName().Name!));
         foreach (var (assembly, context) in contexts)
         {
-            foreach (var type in assembly.GetTypes().Where(t => typeof(IServiceConfigurator).IsAssignableFrom(t) && !t.IsAbstract))
+            foreach (var type in LoadableTypes(assembly).Where(t => typeof(IServiceConfigurator).IsAssignableFrom(t) && !t.IsAbstract))
             {
                 var configurator = (IServiceConfigurator)ActivatorUtilities.CreateInstance(new ContextProvider(context), type);
                 configurator.ConfigureServices(services);
@@ -63,7 +66,7 @@ public sealed class PluginComposition : IDisposable
 
         // Each plug-in class is created in a scope that also knows its plug-in's context.
         Plugins = contexts
-            .SelectMany(c => c.Key.GetTypes().Where(t => t.GetCustomAttribute<PluginAttribute>() != null)
+            .SelectMany(c => LoadableTypes(c.Key).Where(t => t.GetCustomAttribute<PluginAttribute>() != null)
                 .Select(t => _container.BeginLifetimeScope(b =>
                 {
                     b.RegisterInstance(c.Value).ExternallyOwned();
@@ -106,6 +109,19 @@ public sealed class PluginComposition : IDisposable
             plugin.Dispose();
         }
         _container.Dispose();
+    }
+
+    /// <summary>The types of an assembly that load here: WPF views do not load without WPF.</summary>
+    private static IEnumerable<Type> LoadableTypes(Assembly assembly)
+    {
+        try
+        {
+            return assembly.GetTypes();
+        }
+        catch (ReflectionTypeLoadException e)
+        {
+            return e.Types.OfType<Type>();
+        }
     }
 
     private sealed record TimelineFile(string Type, string? Name, string? SourceAddress, Dictionary<string, JsonElement>? Properties);

@@ -23,6 +23,9 @@ try
         case "activities" when arguments.Count >= 4:
             Commands.Activities(composition, composition.LoadTimeline(arguments[1]), Date(arguments[2]), Date(arguments[3]), output);
             return 0;
+        case "dayview" when arguments.Count >= 4:
+            Commands.DayView(composition, composition.LoadTimeline(arguments[1]), Date(arguments[2]), Date(arguments[3]), output);
+            return 0;
         case "document" when arguments.Count >= 3:
             var application = new ApplicationInfo
             {
@@ -33,7 +36,7 @@ try
             Commands.Document(composition, application, output);
             return 0;
         default:
-            Console.Error.WriteLine("usage: PluginHost [--settings FILE.json] [--data DIR] plugins | activities TIMELINE.json FROM TO | document PROCESS TITLE [PID]");
+            Console.Error.WriteLine("usage: PluginHost [--settings FILE.json] [--data DIR] plugins | activities TIMELINE.json FROM TO | dayview TIMELINE.json FROM TO | document PROCESS TITLE [PID]");
             return 2;
     }
 }

@@ -191,11 +191,11 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                 }
 
                 OutlookCalendarTimeline timeline = State.EditedTimeline == null
-                    ? (OutlookCalendarTimeline)timelineFactory.Create("Outlook Calendar", "Outlook Calendar")
+                    ? (OutlookCalendarTimeline)timelineFactory.Create(OutlookCalendarPlugin.TimelineTypeName, OutlookCalendarPlugin.SourceTypeName)
                     // Modifies an existing timeline
                     : (OutlookCalendarTimeline)State.EditedTimeline;
 
-                timeline.SourceTypeName = "Outlook Calendar";
+                timeline.SourceTypeName = OutlookCalendarPlugin.SourceTypeName;
                 timeline.DisplayName = !string.IsNullOrEmpty(Title) ? Title : Translation.Current["Name_UnnamedCalendar"];
                 timeline.UpdateInterval = TimeSpan.FromSeconds(string.IsNullOrEmpty(UpdateInterval) ? 15 : int.Parse(UpdateInterval));
                 timeline.UseCategories = UseCategories;

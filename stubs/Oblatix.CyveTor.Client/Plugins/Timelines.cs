@@ -97,6 +97,11 @@ namespace Oblatix.CyveTor.Plugins.Activities
         public DateTime EndTime { get; set; }
         public bool IsActive { get; set; } = true;
     }
+
+    /// <summary>An activity that belongs to one group only.</summary>
+    public class SingleGroupActivity : Activity
+    {
+    }
 }
 
 namespace Oblatix.CyveTor.Plugins
@@ -118,6 +123,8 @@ namespace Oblatix.CyveTor.Shared.CyveTorGrammar
 
 namespace Oblatix.CyveTor.Client.Plugins
 {
+    using Oblatix.CyveTor.Client.Views;
+    using Oblatix.CyveTor.Client.Views.DayView;
     using Oblatix.CyveTor.Plugins.Activities;
     using Oblatix.CyveTor.Shared.CyveTorGrammar;
 
@@ -144,10 +151,13 @@ namespace Oblatix.CyveTor.Client.Plugins
     {
         void RegisterTimelineFactory(string typeName, Func<Timeline> factory);
         void RegisterTimeline(TimelineType timelineType);
+        void RegisterTimelineEntityFactory<TEntity>(string typeName, Func<TEntity> factory);
     }
 
     public interface ISourceTypeRegistry
     {
+        void RegisterDayViewLoader(string typeName, IDayViewLoader loader);
+        void RegisterAddTimelineViewModelFactory(string typeName, Func<WizardModel<TimelineEditorWizardState>> factory);
         void RegisterActivityFetcher(string typeName, IActivityFetcher fetcher);
         void RegisterSourceType(SourceType sourceType);
     }

@@ -102,3 +102,50 @@ namespace Oblatix.CyveTor.Common
         public string GetTranslation(string key) => Localization.Translation.Current[key];
     }
 }
+
+namespace Oblatix.CyveTor.Shared.Helpers
+{
+    public static class ThreadHelper
+    {
+        public static void QueueUserWorkItem(Action work) => ThreadPool.QueueUserWorkItem(_ => work());
+    }
+
+    public static class EnumerableHelper
+    {
+        public static void Each<T>(this IEnumerable<T> source, Action<T> action)
+        {
+            foreach (var item in source)
+            {
+                action(item);
+            }
+        }
+    }
+}
+
+namespace Oblatix.CyveTor.Shared
+{
+    public static class Clock
+    {
+        public static DateTime Now() => DateTime.Now;
+    }
+}
+
+namespace Oblatix.CyveTor.Shared.Time
+{
+    /// <summary>Time helpers of the host; the plug-ins name only the namespace.</summary>
+    public static class TimeHelper
+    {
+    }
+}
+
+namespace Oblatix.CyveTor.Common
+{
+    /// <summary>Help topics of the client's web site.</summary>
+    public static class WebTopics
+    {
+        public const string HelpAddExchangeTimeline = "help/add-exchange-timeline";
+        public const string HelpAddGoogleTimeline = "help/add-google-timeline";
+        public const string HelpAddOutlookTimeline = "help/add-outlook-timeline";
+        public const string AuthenticationIssues = "help/authentication-issues";
+    }
+}

@@ -36,3 +36,15 @@ namespace Oblatix.CyveTor.Shared.Helpers
         public static DateTime ToDateTime(this DateTime value, DateTimeKind kind) => DateTime.SpecifyKind(value, kind);
     }
 }
+
+namespace Oblatix.CyveTor.Shared.DayStartShifting
+{
+    public static class ShiftedDateExtensions
+    {
+        /// <summary>The day (its midnight) that a time falls in when days start dayStartShift after midnight.</summary>
+        public static DateTime AsStartDate(this DateTime value, TimeSpan dayStartShift) => (value - dayStartShift).Date;
+
+        /// <summary>The day of a time that is not shifted, such as the start of an all-day event.</summary>
+        public static DateTime FromUnshiftedDateTime(this DateTime value) => value.Date;
+    }
+}
