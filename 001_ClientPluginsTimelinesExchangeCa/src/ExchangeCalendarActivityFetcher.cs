@@ -5,6 +5,7 @@ using Oblatix.CyveTor.Plugins.Activities;
 using Oblatix.CyveTor.Plugins.Groups;
 using Oblatix.CyveTor.Plugins.Timelines;
 using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.DayStartShifting;
 using Oblatix.CyveTor.Shared.Helpers;
 using Oblatix.CyveTor.Shared.CyveTorGrammar;
 using Oblatix.CyveTor.Shared.Time;
@@ -49,12 +50,17 @@ public class ExchangeCalendarActivityFetcher :
             int start = shift.Start;
             int end = shift.End;
 
+            var exchangeTimeline = (ExchangeCalendarTimeline)timeline;
+            if (exchangeTimeline.AccessToken != null)
+            {
+                _credentials.SetGlobalCredentialsFromTimelineOptions(exchangeTimeline);
+            }
+
             IEnumerable<Activity> activities =
-                from entry in (IEnumerable<ExchangeCalendarEvent>)_office365CalendarService
-                    .ReadEventPerTimeRange(_credentials, start, end).EventListList
-                select new Activity(_timelineEntityFactory.Create<Group>(timeline), entry.Title, entry.StartTime,
-                    entry.EndTime)
-                into act
+                from act in ExchangeCalendarImporter.GetEvents(exchangeTimeline,
+                    () => _timelineEntityFactory.Create<Group>(timeline), () => _timelineEntityFactory.Create<Activity>(timeline),
+                    start.AsStartDateTime(shift.DayStartShift), end.AsEndDateTime(shift.DayStartShift),
+                    _office365CalendarService, _iIpe.Decrypt, shift.DayStartShift)
                 orderby act.EndTime
                 select act;
 

@@ -10,6 +10,7 @@ using Microsoft.Identity.Client;
 using CyveTor.Office365Calendar;
 using CyveTor.Office365Calendar.Dto;
 using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.DayStartShifting;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Settings;
 using TimelineCategories = Oblatix.CyveTor.Enums.TimelineCategories;
@@ -60,12 +61,16 @@ public class ExchangeCalendarDayViewLoader : IDayViewLoader
 
                     foreach (Timeline timeline in timelinesWithTimestamps.Keys)
                     {
+                        var exchangeTimeline = (ExchangeCalendarTimeline)timeline;
+                        if (exchangeTimeline.AccessToken != null)
+                        {
+                            _credentials.SetGlobalCredentialsFromTimelineOptions(exchangeTimeline);
+                        }
                         var item = (
-                            from entry in (
-                                IEnumerable<ExchangeCalendarEvent>)_office365CalenderService
-                                .ReadEventPerTimeRange(_credentials, start,end).EventListList
-                            select new Activity(_timelineEntityFactory.Create<Group>(timeline), entry.Title, entry.StartTime, entry.EndTime)
-                            into act
+                            from act in ExchangeCalendarImporter.GetEvents(exchangeTimeline,
+                                () => _timelineEntityFactory.Create<Group>(timeline), () => _timelineEntityFactory.Create<Activity>(timeline),
+                                start.AsStartDateTime(shift.DayStartShift), end.AsEndDateTime(shift.DayStartShift),
+                                _office365CalenderService, _iIpe.Decrypt, shift.DayStartShift)
                             orderby act.EndTime
                             select act).ToArray();
                         dictionary[timeline] = new DayViewLoadResult(item, new Folder[0], null);

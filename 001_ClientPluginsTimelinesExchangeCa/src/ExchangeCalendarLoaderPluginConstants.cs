@@ -8,5 +8,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
     {
         public const string SourceTypeName = "CyveTor/ExchangeCalendar";
         public const string TimelineTypeName = "CyveTor/ExchangeCalendar";
+        public const string OfficialTimelineType = TimelineTypeName;
+        public const string MsGraphClientTokenCacheKey = "MsGraphClientTokenCache";
+        public const string MoveToOutlookAppClientTokenCacheKey = "MoveToOutlookAppClientTokenCache";
     }
 }

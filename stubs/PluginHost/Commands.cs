@@ -74,7 +74,7 @@ public static class Commands
         var (loaded, loadError) = done.Task.Result;
         if (loadError != null)
         {
-            output.WriteLine("error: " + loadError.Message);
+            output.WriteLine("error: " + loadError.GetBaseException().Message);
             return;
         }
         foreach (var activity in loaded![timeline].Activities)

@@ -8,10 +8,12 @@ using CyveTor;
 using CyveTor.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using Microsoft.Extensions.DependencyInjection;
 using Oblatix.CyveTor.Client.Plugins;
+using Oblatix.CyveTor.Client.Timelines.Messaging;
 using Oblatix.CyveTor.Client.Views;
 using Oblatix.CyveTor.Common;
 using Oblatix.CyveTor.Plugins;
 using Oblatix.CyveTor.Plugins.Timelines;
+using Oblatix.CyveTor.Settings;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Plugins;
 using Oblatix.CyveTor.Shared.Plugins.ServiceProviders.Manager;
@@ -28,6 +30,7 @@ public sealed class PluginComposition : IDisposable
         "Plugins.CustomTitle",
         "CyveTor.ClientPlugins.Timelines.FileSource",
         "ClientPlugins.Timelines.OutlookCalendar",
+        "ClientPlugins.Timelines.ExchangeCalendar",
     ];
 
     private readonly IContainer _container;
@@ -47,6 +50,8 @@ public sealed class PluginComposition : IDisposable
         services.AddSingleton<ITimelineEntityFactory>(Registry);
         services.AddSingleton<ITimelineFactory>(Registry);
         services.AddSingleton<ITranslator, Translator>();
+        services.AddSingleton<TimelinesMessageClient>();
+        services.AddSingleton<IPE, PasswordProtection>();
 
         var contexts = PluginAssemblyNames.Select(Assembly.Load).ToDictionary(a => a,
             a => new PluginContext(Path.GetDirectoryName(a.Location)!, dataDir, a.GetName().Name!));

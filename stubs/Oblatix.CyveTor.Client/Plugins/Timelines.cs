@@ -145,6 +145,27 @@ namespace Oblatix.CyveTor.Client.Plugins
         public string Name { get; }
         public Func<string> GetTitle { get; }
         public int Order { get; }
+        public string? HelpTopic { get; private set; }
+        public string? Icon32Path { get; private set; }
+        public Func<string>? GetDescription { get; private set; }
+
+        public SourceType WithHelpTopic(string helpTopic)
+        {
+            HelpTopic = helpTopic;
+            return this;
+        }
+
+        public SourceType WithIcon32Path(string icon32Path)
+        {
+            Icon32Path = icon32Path;
+            return this;
+        }
+
+        public SourceType WithGetDescription(Func<string> getDescription)
+        {
+            GetDescription = getDescription;
+            return this;
+        }
     }
 
     public interface ITimelineTypeRegistry

@@ -53,6 +53,9 @@ namespace Oblatix.CyveTor.Shared.Helpers
     {
         /// <summary>A colour as 0xRRGGBB.</summary>
         public static int RgbValuesToColor(int red, int green, int blue) => (red << 16) | (green << 8) | blue;
+
+        /// <summary>A "#RRGGBB" colour as an opaque 0xAARRGGBB.</summary>
+        public static int ToArgb(string hexColor) => unchecked((int)0xFF000000) | hexColor.ToRgb();
     }
 
     public static class RandomColorGenerator
@@ -112,6 +115,8 @@ namespace Oblatix.CyveTor.Shared.Helpers
 
     public static class EnumerableHelper
     {
+        public static bool IsNullOrEmpty<T>(this IEnumerable<T>? source) => source == null || !source.Any();
+
         public static void Each<T>(this IEnumerable<T> source, Action<T> action)
         {
             foreach (var item in source)
@@ -147,5 +152,25 @@ namespace Oblatix.CyveTor.Common
         public const string HelpAddGoogleTimeline = "help/add-google-timeline";
         public const string HelpAddOutlookTimeline = "help/add-outlook-timeline";
         public const string AuthenticationIssues = "help/authentication-issues";
+    }
+}
+
+namespace Oblatix.CyveTor.Shared.Helpers
+{
+    public static class ColorStringExtensions
+    {
+        /// <summary>A "#RRGGBB" colour as 0xRRGGBB.</summary>
+        public static int ToRgb(this string hexColor) => Convert.ToInt32(hexColor.TrimStart('#'), 16) & 0xFFFFFF;
+    }
+
+    public static class SharedDateTimeHelper
+    {
+        public static string FormatIso8601(DateTimeOffset value) => value.ToString("o", System.Globalization.CultureInfo.InvariantCulture);
+    }
+
+    public static class OaDateExtensions
+    {
+        /// <summary>The day number of an OLE Automation date.</summary>
+        public static int ToJson(this double oaDate) => (int)Math.Floor(oaDate);
     }
 }

@@ -48,3 +48,12 @@ namespace Oblatix.CyveTor.Shared.DayStartShifting
         public static DateTime FromUnshiftedDateTime(this DateTime value) => value.Date;
     }
 }
+
+namespace Oblatix.CyveTor.Shared.DayStartShifting
+{
+    public static class ShiftedTimeExtensions
+    {
+        /// <summary>A shifted day's time as the calendar's time: the day-start shift taken off.</summary>
+        public static DateTime GetShiftedTime(this DateTime value, TimeSpan dayStartShift) => value - dayStartShift;
+    }
+}

@@ -1,0 +1,30 @@
+// Stand-in for the calendar servers that the calendar plug-ins call, on 127.0.0.1: it serves what the JSON data
+// file given to it holds, filtered by the asked time range, and refuses a wrong token or password.
+//   CalendarServers DATA.json [--http PORT]
+// It prints the address it listens on as "http: http://127.0.0.1:PORT".
+using System.Net;
+using System.Text.Json;
+using CalendarServers;
+using Microsoft.AspNetCore.Hosting.Server;
+using Microsoft.AspNetCore.Hosting.Server.Features;
+
+var data = JsonSerializer.Deserialize<CalendarData>(File.ReadAllText(args[0]), JsonSerializerOptions.Web)!;
+var httpPort = int.Parse(Option("--http") ?? "5080");
+
+var builder = WebApplication.CreateSlimBuilder();
+builder.Logging.ClearProviders();
+builder.WebHost.ConfigureKestrel(kestrel => kestrel.Listen(IPAddress.Loopback, httpPort));
+var app = builder.Build();
+GraphServer.Map(app, data.Graph);
+await app.StartAsync();
+foreach (var address in app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses)
+{
+    Console.WriteLine(address.Split(':')[0] + ": " + address);
+}
+await app.WaitForShutdownAsync();
+
+string? Option(string name)
+{
+    var index = Array.IndexOf(args, name);
+    return index >= 0 && index + 1 < args.Length ? args[index + 1] : null;
+}
