@@ -58,6 +58,19 @@ public sealed class Host : IDisposable
         return Lines(output);
     }
 
+    /// <summary>Runs the PluginHost program itself, with SSL_CERT_FILE set, and gives what it prints on its output.</summary>
+    public static string[] Run(string certificateFile, params string[] arguments)
+    {
+        var start = new System.Diagnostics.ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
+        start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "PluginHost.dll"));
+        arguments.ToList().ForEach(start.ArgumentList.Add);
+        start.Environment["SSL_CERT_FILE"] = certificateFile;
+        using var process = System.Diagnostics.Process.Start(start)!;
+        var output = process.StandardOutput.ReadToEnd();
+        process.WaitForExit();
+        return output.Split('\n', StringSplitOptions.RemoveEmptyEntries);
+    }
+
     public static string[] Lines(StringWriter output) =>
         output.ToString().Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
 

@@ -102,7 +102,7 @@ public sealed class PluginComposition : IDisposable
         timeline.SourceAddress = file.SourceAddress!;
         foreach (var (key, value) in file.Properties ?? [])
         {
-            timeline.Properties[key] = value;
+            timeline.Properties[key] = value.ValueKind == JsonValueKind.String ? value.GetString()! : value;
         }
         return timeline;
     }

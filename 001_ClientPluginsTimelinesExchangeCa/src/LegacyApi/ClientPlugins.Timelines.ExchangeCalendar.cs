@@ -11,7 +11,7 @@ public class ExchangeCalendarService
     public static IEnumerable<CalendarItemType> GetCalendarItems(string username, string password, DateTime from,
         DateTime to)
     {
-        Uri _EndPoint = new Uri("https://outlook.office365.com/EWS/Exchange.asmx");
+        Uri _EndPoint = new Uri(Oblatix.CyveTor.Shared.AppSettings.GlobalAppSettings.Current?.GetSnapshot().Get<string?>("ExchangeCalendar-EwsEndpoint") ?? "https://outlook.office365.com/EWS/Exchange.asmx");
         var basicHttpBinding = new BasicHttpBinding();
         // With transport security, the Basic credentials only travel over HTTPS.
         basicHttpBinding.Security.Mode = BasicHttpSecurityMode.Transport;

@@ -21,7 +21,11 @@ namespace Oblatix.CyveTor.Shared.AppSettings
         public GlobalAppSettings(IDictionary<string, object?> values)
         {
             _values = new ConcurrentDictionary<string, object?>(values);
+            Current = this;
         }
+
+        /// <summary>The settings of the running client, for code that is not handed them.</summary>
+        public static GlobalAppSettings? Current { get; private set; }
 
         /// <summary>The day-start shift: how long after midnight a day starts.</summary>
         public TimeSpan ShiftStartTime => GetSnapshot().Get<TimeSpan?>(DayStartShiftKey) ?? TimeSpan.Zero;
