@@ -22,5 +22,6 @@ public class GoogleCalendarPluginServiceConfigurator : IServiceConfigurator
         services.AddSingleton<GoogleCalendarDayViewLoader>();
         services.AddSingleton<GoogleCalendarImporter>();
         services.AddSingleton<GoogleCalendarActivityFetcher>();
+        services.AddTransient<Wizard.AddGoogleCalendarTimelineViewModel>();
     }
 }

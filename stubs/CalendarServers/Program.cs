@@ -26,6 +26,7 @@ builder.WebHost.ConfigureKestrel(kestrel =>
 var app = builder.Build();
 GraphServer.Map(app, data.Graph);
 EwsServer.Map(app, data.Ews);
+GoogleServer.Map(app, data.Google);
 await app.StartAsync();
 foreach (var address in app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses)
 {

@@ -31,6 +31,7 @@ public sealed class PluginComposition : IDisposable
         "CyveTor.ClientPlugins.Timelines.FileSource",
         "ClientPlugins.Timelines.OutlookCalendar",
         "ClientPlugins.Timelines.ExchangeCalendar",
+        "ClientPlugins.Timelines.GoogleCalendar",
     ];
 
     private readonly IContainer _container;
@@ -93,13 +94,14 @@ public sealed class PluginComposition : IDisposable
         Services.GetServices<IDocumentRetreiver>()
             .OrderBy(r => r.GetType().GetCustomAttribute<DocumentRetreiverAttribute>()?.CallOrder ?? 0);
 
-    /// <summary>Reads a timeline file (type, name, source address, properties) and creates the timeline
+    /// <summary>Reads a timeline file (type, name, key, source address, properties) and creates the timeline
     /// through the factory registered for its type.</summary>
     public Timeline LoadTimeline(string fileName)
     {
         var file = JsonSerializer.Deserialize<TimelineFile>(File.ReadAllText(fileName), JsonSerializerOptions.Web)!;
         var timeline = Registry.Create(file.Type, file.Name ?? file.Type);
         timeline.SourceAddress = file.SourceAddress!;
+        timeline.TimelineKey = file.TimelineKey ?? timeline.TimelineKey;
         foreach (var (key, value) in file.Properties ?? [])
         {
             timeline.Properties[key] = value.ValueKind == JsonValueKind.String ? value.GetString()! : value;
@@ -129,7 +131,7 @@ public sealed class PluginComposition : IDisposable
         }
     }
 
-    private sealed record TimelineFile(string Type, string? Name, string? SourceAddress, Dictionary<string, JsonElement>? Properties);
+    private sealed record TimelineFile(string Type, string? Name, string? TimelineKey, string? SourceAddress, Dictionary<string, JsonElement>? Properties);
 
     private sealed class ContextProvider(PluginContext context) : IServiceProvider
     {

@@ -92,3 +92,28 @@ namespace Oblatix.CyveTor.Common.Servers.Repositories
     {
     }
 }
+
+namespace Oblatix.CyveTor.Client
+{
+    public static class Const
+    {
+        /// <summary>The translation key of a new timeline's title.</summary>
+        public const string DefaultTimelineTitle = "Name_NewTimeline";
+    }
+}
+
+namespace Oblatix.CyveTor.Common.Logging
+{
+    /// <summary>Logging of the host's common library; the plug-ins name only the namespace.</summary>
+    public static class CommonLog
+    {
+    }
+}
+
+namespace Oblatix.CyveTor.Shared.PluginStore
+{
+    /// <summary>The host's plug-in store; the plug-ins name only the namespace.</summary>
+    public static class PluginStoreInfo
+    {
+    }
+}
