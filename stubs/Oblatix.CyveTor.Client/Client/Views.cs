@@ -76,6 +76,9 @@ namespace Oblatix.CyveTor.Client.Main.Views
 
     public static class ViewHelper
     {
+        public static IServiceProvider? Services { get; set; }
+        public static Oblatix.CyveTor.Shared.Plugins.IPluginServiceProvider? PluginServices { get; set; }
+
         public static MessageBoxResult ShowMessage(Window? owner, string message, string caption, MessageButtons buttons) =>
             owner == null
                 ? MessageBox.Show(message, caption, buttons == MessageButtons.Ok ? MessageBoxButton.OK : MessageBoxButton.OKCancel)

@@ -40,6 +40,11 @@ namespace Oblatix.CyveTor.Shared.AppSettings
 
         public IDisposable Subscribe(IObserver<IGlobalAppSettingsSnapshot> observer) => _changes.Subscribe(observer);
 
+        /// <summary>Where changed settings are saved from now on.</summary>
+        public ISettingsSourceUpdater? SourceUpdater { get; private set; }
+
+        public void SetSourceUpdater(ISettingsSourceUpdater sourceUpdater) => SourceUpdater = sourceUpdater;
+
         private sealed class Snapshot(Dictionary<string, object?> values) : IGlobalAppSettingsSnapshot
         {
             public T Get<T>(string key) => values.TryGetValue(key, out var value) ? ValueConverter.To<T>(value) : default!;
