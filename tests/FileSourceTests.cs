@@ -81,16 +81,16 @@ public class FileSourceTests
         using var subscription = host.Composition.Services.GetRequiredService<IObservable<FileSourceCacheUpdated>>()
             .Subscribe(u => updates.Add(u.FileSource));
         var fileName = WriteCsv(host, "2026-03-02 09:00;2026-03-02 10:00;A;");
-        var first = (await service.LoadItemsAsync(fileName, Settings, default));
+        var first = await service.LoadItemsAsync(fileName, Settings, default);
 
-        Assert.Same(first, (await service.LoadItemsAsync(fileName, Settings with { }, default)));
+        Assert.Same(first, await service.LoadItemsAsync(fileName, Settings with { }, default));
         Assert.Equal([fileName], updates);
 
-        var otherSettings = (await service.LoadItemsAsync(fileName, Settings with { TitleColumn = 3 }, default));
+        var otherSettings = await service.LoadItemsAsync(fileName, Settings with { TitleColumn = 3 }, default);
         Assert.NotSame(first, otherSettings);
 
         File.SetLastWriteTimeUtc(fileName, DateTime.UtcNow.AddMinutes(1));
-        var touched = (await service.LoadItemsAsync(fileName, Settings, default));
+        var touched = await service.LoadItemsAsync(fileName, Settings, default);
         Assert.NotSame(first, touched);
         Assert.Equal("A", touched.Single().Title);
 

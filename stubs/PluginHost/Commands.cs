@@ -16,37 +16,24 @@ public static class Commands
             output.WriteLine("plugin: " + plugin.GetType().FullName);
         }
         var registry = composition.Registry;
-        foreach (var (name, type) in registry.TimelineTypes)
-        {
-            output.WriteLine($"timeline type: {name} ({type.GetDefaultDisplayName()}, several instances: {type.AllowMultipleInstances})");
-        }
-        foreach (var (name, factory) in registry.TimelineFactories)
-        {
-            output.WriteLine($"timeline factory: {name} -> {factory().GetType().FullName}");
-        }
-        foreach (var (name, factory) in registry.TimelineEntityFactories)
-        {
-            output.WriteLine($"entity factory: {name} -> {factory().GetType().FullName}");
-        }
-        foreach (var (name, loader) in registry.DayViewLoaders)
-        {
-            output.WriteLine($"day view loader: {name} -> {loader.GetType().FullName}");
-        }
-        foreach (var (name, factory) in registry.AddTimelineViewModelFactories)
-        {
-            output.WriteLine($"add timeline page: {name} -> {factory.Method.ReturnType.FullName}");
-        }
-        foreach (var (name, sourceType) in registry.SourceTypes)
-        {
-            output.WriteLine($"source type: {name} ({sourceType.GetTitle()})");
-        }
-        foreach (var (name, fetcher) in registry.ActivityFetchers)
-        {
-            output.WriteLine($"activity fetcher: {name} -> {fetcher.GetType().FullName}");
-        }
+        List(output, "timeline type", registry.TimelineTypes, type => $"({type.GetDefaultDisplayName()}, several instances: {type.AllowMultipleInstances})");
+        List(output, "timeline factory", registry.TimelineFactories, factory => "-> " + factory().GetType().FullName);
+        List(output, "entity factory", registry.TimelineEntityFactories, factory => "-> " + factory().GetType().FullName);
+        List(output, "day view loader", registry.DayViewLoaders, loader => "-> " + loader.GetType().FullName);
+        List(output, "add timeline page", registry.AddTimelineViewModelFactories, factory => "-> " + factory.Method.ReturnType.FullName);
+        List(output, "source type", registry.SourceTypes, sourceType => $"({sourceType.GetTitle()})");
+        List(output, "activity fetcher", registry.ActivityFetchers, fetcher => "-> " + fetcher.GetType().FullName);
         foreach (var retriever in composition.DocumentRetrievers)
         {
             output.WriteLine("document retriever: " + retriever.GetType().FullName);
+        }
+    }
+
+    private static void List<T>(TextWriter output, string kind, Dictionary<string, T> entries, Func<T, string> describe)
+    {
+        foreach (var (name, entry) in entries)
+        {
+            output.WriteLine($"{kind}: {name} {describe(entry)}");
         }
     }
 

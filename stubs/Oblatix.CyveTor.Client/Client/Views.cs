@@ -116,7 +116,6 @@ namespace Oblatix.CyveTor.Plugins.Folders
 {
     public class Folder
     {
-        public string DisplayName { get; set; }
     }
 }
 

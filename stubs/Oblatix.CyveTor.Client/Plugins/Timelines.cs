@@ -75,18 +75,6 @@ namespace Oblatix.CyveTor.Plugins.Activities
 
     public class Activity
     {
-        public Activity()
-        {
-        }
-
-        public Activity(Group group, string displayName, DateTime startTime, DateTime endTime)
-        {
-            Group = group;
-            DisplayName = displayName;
-            StartTime = startTime;
-            EndTime = endTime;
-        }
-
         public int ActivityId { get; set; }
         public string SourceId { get; set; }
         public string? DisplayName { get; set; }
@@ -116,8 +104,7 @@ namespace Oblatix.CyveTor.Shared.CyveTorGrammar
 {
     public enum DefaultNodeBehavior
     {
-        Include,
-        Exclude
+        Include
     }
 }
 

@@ -12,6 +12,15 @@ namespace Oblatix.CyveTor.Shared.DayStartShifting
         public static DateTime AsStartDateTime(this int day, TimeSpan dayStartShift) => DateTime.FromOADate(day) + dayStartShift;
 
         public static DateTime AsEndDateTime(this int day, TimeSpan dayStartShift) => (day + 1).AsStartDateTime(dayStartShift);
+
+        /// <summary>The day (its midnight) that a time falls in when days start dayStartShift after midnight.</summary>
+        public static DateTime AsStartDate(this DateTime value, TimeSpan dayStartShift) => (value - dayStartShift).Date;
+
+        /// <summary>The day of a time that is not shifted, such as the start of an all-day event.</summary>
+        public static DateTime FromUnshiftedDateTime(this DateTime value) => value.Date;
+
+        /// <summary>A shifted day's time as the calendar's time: the day-start shift taken off.</summary>
+        public static DateTime GetShiftedTime(this DateTime value, TimeSpan dayStartShift) => value - dayStartShift;
     }
 }
 
@@ -37,23 +46,3 @@ namespace Oblatix.CyveTor.Shared.Helpers
     }
 }
 
-namespace Oblatix.CyveTor.Shared.DayStartShifting
-{
-    public static class ShiftedDateExtensions
-    {
-        /// <summary>The day (its midnight) that a time falls in when days start dayStartShift after midnight.</summary>
-        public static DateTime AsStartDate(this DateTime value, TimeSpan dayStartShift) => (value - dayStartShift).Date;
-
-        /// <summary>The day of a time that is not shifted, such as the start of an all-day event.</summary>
-        public static DateTime FromUnshiftedDateTime(this DateTime value) => value.Date;
-    }
-}
-
-namespace Oblatix.CyveTor.Shared.DayStartShifting
-{
-    public static class ShiftedTimeExtensions
-    {
-        /// <summary>A shifted day's time as the calendar's time: the day-start shift taken off.</summary>
-        public static DateTime GetShiftedTime(this DateTime value, TimeSpan dayStartShift) => value - dayStartShift;
-    }
-}
