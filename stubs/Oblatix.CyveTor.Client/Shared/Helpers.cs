@@ -35,20 +35,7 @@ namespace Oblatix.CyveTor.Shared.Helpers
             }
         }
     }
-}
 
-namespace Oblatix.CyveTor.Shared.Logging
-{
-    public static class ApplicationLog
-    {
-        public static void WriteError(Exception exception) => Console.Error.WriteLine("error: " + exception.Message);
-
-        public static void WriteInfo(string format, params object[] args) => Console.Error.WriteLine(string.Format(format, args));
-    }
-}
-
-namespace Oblatix.CyveTor.Shared.Helpers
-{
     public static class ColorHelper
     {
         /// <summary>A colour as 0xRRGGBB.</summary>
@@ -67,6 +54,51 @@ namespace Oblatix.CyveTor.Shared.Helpers
             var random = new Random(seed);
             return ColorHelper.RgbValuesToColor(random.Next(256), random.Next(256), random.Next(256));
         }
+    }
+
+    public static class ThreadHelper
+    {
+        public static void QueueUserWorkItem(Action work) => ThreadPool.QueueUserWorkItem(_ => work());
+    }
+
+    public static class EnumerableHelper
+    {
+        public static bool IsNullOrEmpty<T>(this IEnumerable<T>? source) => source == null || !source.Any();
+
+        public static void Each<T>(this IEnumerable<T> source, Action<T> action)
+        {
+            foreach (var item in source)
+            {
+                action(item);
+            }
+        }
+    }
+
+    public static class ColorStringExtensions
+    {
+        /// <summary>A "#RRGGBB" colour as 0xRRGGBB.</summary>
+        public static int ToRgb(this string hexColor) => Convert.ToInt32(hexColor.TrimStart('#'), 16) & 0xFFFFFF;
+    }
+
+    public static class SharedDateTimeHelper
+    {
+        public static string FormatIso8601(DateTimeOffset value) => value.ToString("o", System.Globalization.CultureInfo.InvariantCulture);
+    }
+
+    public static class OaDateExtensions
+    {
+        /// <summary>The day number of an OLE Automation date.</summary>
+        public static int ToJson(this double oaDate) => (int)Math.Floor(oaDate);
+    }
+}
+
+namespace Oblatix.CyveTor.Shared.Logging
+{
+    public static class ApplicationLog
+    {
+        public static void WriteError(Exception exception) => Console.Error.WriteLine("error: " + exception.Message);
+
+        public static void WriteInfo(string format, params object[] args) => Console.Error.WriteLine(string.Format(format, args));
     }
 }
 
@@ -104,26 +136,14 @@ namespace Oblatix.CyveTor.Common
     {
         public string GetTranslation(string key) => Localization.Translation.Current[key];
     }
-}
 
-namespace Oblatix.CyveTor.Shared.Helpers
-{
-    public static class ThreadHelper
+    /// <summary>Help topics of the client's web site.</summary>
+    public static class WebTopics
     {
-        public static void QueueUserWorkItem(Action work) => ThreadPool.QueueUserWorkItem(_ => work());
-    }
-
-    public static class EnumerableHelper
-    {
-        public static bool IsNullOrEmpty<T>(this IEnumerable<T>? source) => source == null || !source.Any();
-
-        public static void Each<T>(this IEnumerable<T> source, Action<T> action)
-        {
-            foreach (var item in source)
-            {
-                action(item);
-            }
-        }
+        public const string HelpAddExchangeTimeline = "help/add-exchange-timeline";
+        public const string HelpAddGoogleTimeline = "help/add-google-timeline";
+        public const string HelpAddOutlookTimeline = "help/add-outlook-timeline";
+        public const string AuthenticationIssues = "help/authentication-issues";
     }
 }
 
@@ -140,37 +160,5 @@ namespace Oblatix.CyveTor.Shared.Time
     /// <summary>Time helpers of the host; the plug-ins name only the namespace.</summary>
     public static class TimeHelper
     {
-    }
-}
-
-namespace Oblatix.CyveTor.Common
-{
-    /// <summary>Help topics of the client's web site.</summary>
-    public static class WebTopics
-    {
-        public const string HelpAddExchangeTimeline = "help/add-exchange-timeline";
-        public const string HelpAddGoogleTimeline = "help/add-google-timeline";
-        public const string HelpAddOutlookTimeline = "help/add-outlook-timeline";
-        public const string AuthenticationIssues = "help/authentication-issues";
-    }
-}
-
-namespace Oblatix.CyveTor.Shared.Helpers
-{
-    public static class ColorStringExtensions
-    {
-        /// <summary>A "#RRGGBB" colour as 0xRRGGBB.</summary>
-        public static int ToRgb(this string hexColor) => Convert.ToInt32(hexColor.TrimStart('#'), 16) & 0xFFFFFF;
-    }
-
-    public static class SharedDateTimeHelper
-    {
-        public static string FormatIso8601(DateTimeOffset value) => value.ToString("o", System.Globalization.CultureInfo.InvariantCulture);
-    }
-
-    public static class OaDateExtensions
-    {
-        /// <summary>The day number of an OLE Automation date.</summary>
-        public static int ToJson(this double oaDate) => (int)Math.Floor(oaDate);
     }
 }
