@@ -67,7 +67,7 @@ namespace Oblatix.CyveTor.Shared.AppSettings
 
 namespace Oblatix.CyveTor.Shared.Logging
 {
-    /// <summary>Writes the client's log to its file.</summary>
+    /// <summary>The client's log file: holds its name only; nothing is written here.</summary>
     public class FileLoggerWriter(string fileName)
     {
         public string FileName { get; } = fileName;
@@ -252,7 +252,7 @@ namespace Oblatix.CyveTor.Common.Startup
 
     public static class AppInitializer
     {
-        /// <summary>Reads the settings (here: those given before the sources) and opens the log.</summary>
+        /// <summary>Reads the settings (here: those given before the sources) and names the log file.</summary>
         public static InitializedApp Initialize(string[] args, string appName, DynamicSettings preAppSettingsUpdate,
             Func<string?> electronHostUrlGetter, Func<SettingsSource, bool> settingsSourceFilter)
         {
