@@ -18,7 +18,9 @@ public sealed class GraphServerFixture : IDisposable
           {"id": "cal-2", "name": "Home", "hexColor": "#00FF00", "isDefaultCalendar": false, "events": [
             {"id": "h1", "subject": "Dentist", "location": "Town", "isAllDay": false, "start": "2026-03-02T15:00:00+01:00", "end": "2026-03-02T16:00:00+01:00"}]},
           {"id": "cal-3", "name": "Hidden", "isDefaultCalendar": false, "events": [
-            {"id": "x1", "subject": "Not shown", "isAllDay": false, "start": "2026-03-02T15:00:00+01:00", "end": "2026-03-02T16:00:00+01:00"}]}
+            {"id": "x1", "subject": "Not shown", "isAllDay": false, "start": "2026-03-02T15:00:00+01:00", "end": "2026-03-02T16:00:00+01:00"}]},
+          {"id": "cal-4", "name": "Family", "hexColor": "", "isDefaultCalendar": false, "events": [
+            {"id": "f1", "subject": "Visit", "isAllDay": false, "start": "2026-03-02T17:00:00+01:00", "end": "2026-03-02T18:00:00+01:00"}]}
         ]}}
         """);
 
@@ -75,12 +77,13 @@ public class ExchangeCalendarTests(GraphServerFixture fixture) : IClassFixture<G
     public void DayViewAndFetcherShowTheSelectedCalendarsEventsOfTheDay()
     {
         using var host = NewHost();
-        var timeline = TokenTimeline(host, "good-token", "cal-1", "cal-2");
+        var timeline = TokenTimeline(host, "good-token", "cal-1", "cal-2", "cal-4");
 
         string[] expected =
         [
             $"{Local("2026-03-02T09:00:00+01:00")} - {Local("2026-03-02T10:00:00+01:00")} | Work #1BA0E9 | Sync, Room 2 (Categories: A, B)",
             $"{Local("2026-03-02T15:00:00+01:00")} - {Local("2026-03-02T16:00:00+01:00")} | Home #00FF00 | Dentist, Town",
+            $"{Local("2026-03-02T17:00:00+01:00")} - {Local("2026-03-02T18:00:00+01:00")} | Family #808080 | Visit",
             "2026-03-02 00:00 - 2026-03-03 00:00 | Work #1BA0E9 | Holiday | inactive",
             $"{Local("2026-03-02T23:00:00+01:00")} - 2026-03-03 00:00 | Work #1BA0E9 | Late",
         ];

@@ -69,10 +69,10 @@ public class GoogleCalendarTests(GoogleServerFixture fixture) : IClassFixture<Go
 
         Assert.Equal(
         [
-            "2026-03-02 00:00 - 2026-03-02 23:59 | Team #D06B64 | Offsite",
-            $"{ExchangeCalendarTests.Local("2026-03-02T09:00:00+01:00")} - {ExchangeCalendarTests.Local("2026-03-02T09:15:00+01:00")} | Team #D06B64 | Standup (Location: Room 1) | inactive",
-            $"{ExchangeCalendarTests.Local("2026-03-02T23:00:00+00:00")} - 2026-03-02 23:59 | Team #D06B64 | Late | inactive",
-            $"{ExchangeCalendarTests.Local("2026-03-02T18:00:00+00:00")} - {ExchangeCalendarTests.Local("2026-03-02T19:00:00+00:00")} | Me #00AA00 | Gym | inactive",
+            "2026-03-02 00:00 - 2026-03-02 23:59 | Team #D06B64 | Offsite | inactive",
+            $"{ExchangeCalendarTests.Local("2026-03-02T09:00:00+01:00")} - {ExchangeCalendarTests.Local("2026-03-02T09:15:00+01:00")} | Team #D06B64 | Standup (Location: Room 1)",
+            $"{ExchangeCalendarTests.Local("2026-03-02T23:00:00+00:00")} - 2026-03-02 23:59 | Team #D06B64 | Late",
+            $"{ExchangeCalendarTests.Local("2026-03-02T18:00:00+00:00")} - {ExchangeCalendarTests.Local("2026-03-02T19:00:00+00:00")} | Me #00AA00 | Gym",
         ], host.DayView(timeline, "2026-03-02", "2026-03-02 23:59"));
     }
 

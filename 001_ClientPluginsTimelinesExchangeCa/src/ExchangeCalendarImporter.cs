@@ -188,8 +188,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         {
             groupActivity.DisplayName = calendarName;
             groupActivity.DisplayKey = groupActivity.DisplayName;
-            // A null color falls back to the same grey as the default group.
-            groupActivity.Color = hexColor != null ? hexColor.ToRgb() : ColorHelper.RgbValuesToColor(128, 128, 128);
+            // A null or empty color falls back to the same grey as the default group.
+            groupActivity.Color = !string.IsNullOrEmpty(hexColor) ? hexColor.ToRgb() : ColorHelper.RgbValuesToColor(128, 128, 128);
             // The calendar name doubles as SourceId, so two calendars with the same name share an
             // identity.
             groupActivity.SourceId = calendarName;

@@ -81,6 +81,7 @@ public class GoogleCalendarImporter
                         {
                             activity.StartTime = from;
                             activity.EndTime = to;
+                            activity.IsActive = false;
                             return activity;
                         }
 
@@ -88,7 +89,6 @@ public class GoogleCalendarImporter
                         // becomes 09:00–10:00.
                         activity.StartTime = a.StartTime.DateTime < from ? from : a.StartTime.DateTime;
                         activity.EndTime = a.EndTime.DateTime > to ? to : a.EndTime.DateTime;
-                        activity.IsActive = false;
                         return activity;
                     });
             })
