@@ -57,13 +57,13 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 
                 // Folder 9 is the default calendar; it is also the fallback for calendars without
                 // an id.
-                var outlookCalendarFolder = outlook1.GetType().InvokeMember("GetDefaultFolder", BindingFlags.InvokeMethod, null, outlook1, new object[] { 9 });
+                var outlookCalendarFolder = session.GetType().InvokeMember("GetDefaultFolder", BindingFlags.InvokeMethod, null, session, new object[] { 9 });
                 try
                 {
-                    // Categories are read from the default calendar folder and shared by all
-                    // calendars; a COM error here only means no category groups are created, and
-                    // events then fall back to each calendar's default group.
-                    var categoriesFound = ((IEnumerable) outlookCalendarFolder.GetType().InvokeMember("Categories", BindingFlags.GetProperty, null, outlookCalendarFolder, Array.Empty<object>()));
+                    // Categories are read from the session and shared by all calendars; a COM
+                    // error here only means no category groups are created, and events then fall
+                    // back to each calendar's default group.
+                    var categoriesFound = ((IEnumerable) session.GetType().InvokeMember("Categories", BindingFlags.GetProperty, null, session, Array.Empty<object>()));
 
                     foreach (var objCategory in categoriesFound)
                     {
@@ -82,21 +82,19 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     // There are no color categories
                 }
 
-                // Restriction for Find. Its start deliberately lacks the property name, so Find's
-                // condition text must be prefixed by the client; as given, it compares against to
-                // first, then Start <= from. The loop below filters again, so this only narrows
-                // candidates.
-                var dateTimeString = '\'' + to.ToString("yyyy-MM-dd HH:mm") + "' AND Start <= '" + from.ToString("yyyy-MM-dd HH:mm") + '\'';
+                // Restriction for Find: the items that overlap from..to. The loop below filters
+                // again, so this only narrows candidates.
+                var dateTimeString = "[Start] <= '" + to.ToString("yyyy-MM-dd HH:mm") + "' AND [End] >= '" + from.ToString("yyyy-MM-dd HH:mm") + '\'';
 
                 foreach (var outlookCalendar in outlookCalendars)
                 {
                     // A null id selects the default calendar; otherwise the folder is looked up by
                     // its stored entry id.
                     var folder = outlookCalendar.OutlookCalendarId == null
-                        ? outlookCalendarFolder.GetType().InvokeMember("GetDefaultFolder", BindingFlags.InvokeMethod, null, outlookCalendarFolder, new object[] { (object) 9 })
+                        ? session.GetType().InvokeMember("GetDefaultFolder", BindingFlags.InvokeMethod, null, session, new object[] { (object) 9 })
                         : session.GetType().InvokeMember("GetFolderFromID", BindingFlags.InvokeMethod, null, session, new object[] { outlookCalendar.OutlookCalendarId });
 
-                    object outlookItems = folder.GetType().InvokeMember("Items", BindingFlags.InvokeMethod, null, folder, null);
+                    object outlookItems = folder.GetType().InvokeMember("Items", BindingFlags.GetProperty, null, folder, null);
                     // Recurring occurrences are only expanded when IncludeRecurrences is set and
                     // the items are sorted by Start, so setting it before Sort matters.
                     outlookItems.GetType().InvokeMember("IncludeRecurrences", BindingFlags.SetProperty, null, outlookItems, new object[] { true });
@@ -235,7 +233,9 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 
                 var session = outlook.GetType().InvokeMember("Session", BindingFlags.GetProperty, null, outlook, Array.Empty<object>());
                 
-                var rootFolderFolders = session.GetType().InvokeMember("GetRootFolder", BindingFlags.GetProperty, null, session, Array.Empty<object>());
+                var defaultStore = session.GetType().InvokeMember("DefaultStore", BindingFlags.GetProperty, null, session, Array.Empty<object>());
+                var rootFolder = defaultStore.GetType().InvokeMember("GetRootFolder", BindingFlags.InvokeMethod, null, defaultStore, Array.Empty<object>());
+                var rootFolderFolders = rootFolder.GetType().InvokeMember("Folders", BindingFlags.GetProperty, null, rootFolder, Array.Empty<object>());
                 
                 var result = new List<OutlookCalendarFolder>();
                 
@@ -243,6 +243,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 
                 Marshal.ReleaseComObject(session);
                 Marshal.ReleaseComObject(rootFolderFolders);
+                Marshal.ReleaseComObject(rootFolder);
+                Marshal.ReleaseComObject(defaultStore);
 
                 return result;
             }
@@ -270,11 +272,10 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     // and skipped without stopping the walk over its siblings.
                     var type = folder.GetType().InvokeMember("DefaultItemType", BindingFlags.GetProperty, null, folder, Array.Empty<object>());
 
-                    object folderName = null;
+                    object folderName = folder.GetType().InvokeMember("Name", BindingFlags.GetProperty, null, folder, Array.Empty<object>());
 
                     if ((int) type == 1) //olAppointmentItem
                     { 
-                        folderName = folder.GetType().InvokeMember("Name", BindingFlags.GetProperty, null, folder, Array.Empty<object>());
                         var folderId = folder.GetType().InvokeMember("EntryId", BindingFlags.GetProperty, null, folder, Array.Empty<object>());
 
                         folders.Add(new OutlookCalendarFolder()

@@ -52,10 +52,12 @@ public class MsProjectRetriever : DocumentRetreiverBase
             // A project that has never been saved has no path, so no document is reported for it.
             if (string.IsNullOrEmpty(fullPath))
                 return null;
+            // The document is the project's file: FullName holds its folder and file name.
+            var fullName = ReflectionDynamicWrapperExtension.AsDynamicWrapper(activeProject).FullName;
             return new DocumentInfo
             {
-                DocumentGroupName = Path.GetFileName(fullPath),
-                DocumentName = fullPath,
+                DocumentGroupName = Path.GetFileName(fullName),
+                DocumentName = fullName,
                 DocumentType = "MsProject"
             };
         }
