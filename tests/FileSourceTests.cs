@@ -98,4 +98,21 @@ public class FileSourceTests
         Assert.Equal(["A", "B"], (await service.LoadItemsAsync(fileName, Settings, default)).Select(e => e.Title));
         Assert.Equal(4, updates.Count);
     }
+
+    [Fact]
+    public async Task AFileThatFailsToParseIsNotWatched()
+    {
+        using var host = new Host();
+        var service = host.Composition.Services.GetRequiredService<FileSourceService>();
+        var updates = new List<string>();
+        using var subscription = host.Composition.Services.GetRequiredService<IObservable<FileSourceCacheUpdated>>()
+            .Subscribe(u => updates.Add(u.FileSource));
+        var fileName = WriteCsv(host, "2026-03-02 09:00;\"2026-03-02 10:00;A;");
+
+        await Assert.ThrowsAsync<Microsoft.VisualBasic.FileIO.MalformedLineException>(() => service.LoadItemsAsync(fileName, Settings, default));
+        File.AppendAllLines(fileName, ["2026-03-02 11:00;2026-03-02 12:00;B;"]);
+        await Task.Delay(TimeSpan.FromSeconds(2.5));
+
+        Assert.Equal([fileName], updates);
+    }
 }

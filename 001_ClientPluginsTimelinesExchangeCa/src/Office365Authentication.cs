@@ -82,6 +82,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             catch (Exception ex)
             {
                 Oblatix.CyveTor.Shared.Logging.ApplicationLog.WriteError(ex);
+                throw;
             }
         }
 

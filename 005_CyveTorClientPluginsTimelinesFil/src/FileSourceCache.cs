@@ -106,8 +106,21 @@ namespace CyveTor.ClientPlugins.Timelines.FileSource
                         }
                     }
 
+                    CsvLineCacheEntry[] rows;
+                    try
+                    {
+                        rows = createValue(fileName, parseSettings, cancellationToken);
+                    }
+                    catch when (entry.FileChangeWatcher == null)
+                    {
+                        // A watcher started here has no entry to keep it, so it is stopped again.
+                        fileUpdatedSubscription?.Dispose();
+                        fileChangeWatcher?.Dispose();
+                        throw;
+                    }
+
                     // File changed since last read
-                    var value = (fileInfo, fileChangeWatcher, fileUpdatedSubscription, parseSettings, createValue(fileName, parseSettings, cancellationToken));
+                    var value = (fileInfo, fileChangeWatcher, fileUpdatedSubscription, parseSettings, rows);
                     // Parsing runs inside the lock, so every other call waits until it finishes.
                     _parsedEntriesCache[fileName] = value;
                     return value.Item5;

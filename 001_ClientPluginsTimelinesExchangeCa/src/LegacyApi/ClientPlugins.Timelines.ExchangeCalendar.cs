@@ -17,7 +17,7 @@ public class ExchangeCalendarService
         basicHttpBinding.Security.Mode = BasicHttpSecurityMode.Transport;
         basicHttpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Basic;
         var endpointAddress = new EndpointAddress(_EndPoint);
-        var port = new ExchangeServicePortTypeClient(basicHttpBinding, endpointAddress);
+        using var port = new ExchangeServicePortTypeClient(basicHttpBinding, endpointAddress);
         {
             port.ClientCredentials.UserName.UserName = username;
             port.ClientCredentials.UserName.Password = password;

@@ -222,10 +222,10 @@ public class AddExchangeCalendarSourceTimelineViewModel : WizardModel<TimelineEd
             
             // When editing, this connects automatically using the stored credentials. The manual
             // test button is then disabled, and it is re-enabled only if that attempt fails.
+            TestConnectionCommand.CanExecute = false;
             _calendarsFirstLoad = true;
             OnTestConnectionCommandAsync();
-            
-            TestConnectionCommand.CanExecute = false;
+            _calendarsFirstLoad = false;
         }
     }
 

@@ -235,6 +235,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 
         private async Task<bool> connectToGoogleCalendarAsync(CancellationToken cancellationToken)
         {
+            // An earlier failure no longer counts once a new sign-in starts.
+            this.error = null;
             this.userCredential = await this.googleCalendarService.GetCredentialsAsync(this.trackerId, cancellationToken);
 
             return this.userCredential != null;
@@ -272,8 +274,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             // edited one.
             timeline.UpdateInterval = TimeSpan.FromMinutes(10);
 
-            // Throws if the calendar list was never loaded, since CalendarList is then null.
-            var calendarsToShow = this.CalendarList.Where(l => l.IsChecked).ToArray();
+            // A calendar list that was never loaded counts as no calendar ticked.
+            var calendarsToShow = this.CalendarList?.Where(l => l.IsChecked).ToArray() ?? new GoogleCalendarListItem[0];
             // At least one calendar must be ticked; otherwise the error is shown and the page
             // stays open.
             if (calendarsToShow.Any() == false)
