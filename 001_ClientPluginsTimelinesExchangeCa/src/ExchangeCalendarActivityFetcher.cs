@@ -28,17 +28,17 @@ public class ExchangeCalendarActivityFetcher :
     readonly ITimelineEntityFactory _timelineEntityFactory;
     readonly Office365Credentials _credentials;
     readonly Office365CalendarService _office365CalendarService;
-    private readonly IPE _iIpe;
+    private readonly IPE _passwordProtection;
     readonly GlobalAppSettings _globalAppSettings;
 
     public ExchangeCalendarActivityFetcher(ITimelineEntityFactory timelineEntityFactory,
         Office365Credentials credentials, Office365CalendarService office365CalenderService,
-        IPE iIpe, GlobalAppSettings globalAppSettings)
+        IPE passwordProtection, GlobalAppSettings globalAppSettings)
     {
         _timelineEntityFactory = timelineEntityFactory;
         _credentials = credentials;
         _office365CalendarService = office365CalenderService;
-        _iIpe = iIpe;
+        _passwordProtection = passwordProtection;
         _globalAppSettings = globalAppSettings;
     }
 
@@ -47,8 +47,6 @@ public class ExchangeCalendarActivityFetcher :
     {
         foreach (var shift in DayStartShift.GetAllShiftsForRange(startDate, endDate, _globalAppSettings.ShiftStartTime))
         {
-            int start = shift.Start;
-            int end = shift.End;
 
             var exchangeTimeline = (ExchangeCalendarTimeline)timeline;
             if (exchangeTimeline.AccessToken != null)
@@ -59,13 +57,13 @@ public class ExchangeCalendarActivityFetcher :
             IEnumerable<Activity> activities =
                 from act in ExchangeCalendarImporter.GetEvents(exchangeTimeline,
                     () => _timelineEntityFactory.Create<Group>(timeline), () => _timelineEntityFactory.Create<Activity>(timeline),
-                    start.AsStartDateTime(shift.DayStartShift), end.AsEndDateTime(shift.DayStartShift),
-                    _office365CalendarService, _iIpe.Decrypt, shift.DayStartShift)
+                    shift.Start.AsStartDateTime(shift.DayStartShift), shift.End.AsEndDateTime(shift.DayStartShift),
+                    _office365CalendarService, _passwordProtection.Decrypt, shift.DayStartShift)
                 orderby act.EndTime
                 select act;
 
             foreach (Activity activity in activities)
-                yield return (activity);
+                yield return activity;
         }
     }
 }

@@ -28,17 +28,17 @@ public class ExchangeCalendarDayViewLoader : IDayViewLoader
     readonly ITimelineEntityFactory _timelineEntityFactory;
     readonly Office365Credentials _credentials;
     readonly Office365CalendarService _office365CalenderService;
-    private readonly IPE _iIpe;
+    private readonly IPE _passwordProtection;
     readonly GlobalAppSettings _globalAppSettings;
 
     public ExchangeCalendarDayViewLoader(ITimelineEntityFactory timelineEntityFactory,
         Office365Credentials credentials, Office365CalendarService office365CalenderService, 
-        IPE iIpe, GlobalAppSettings globalAppSettings)
+        IPE passwordProtection, GlobalAppSettings globalAppSettings)
     {
         _timelineEntityFactory = timelineEntityFactory;
         _credentials = credentials;
         _office365CalenderService = office365CalenderService;
-        _iIpe = iIpe;
+        _passwordProtection = passwordProtection;
         _globalAppSettings = globalAppSettings;
     }
 
@@ -56,8 +56,6 @@ public class ExchangeCalendarDayViewLoader : IDayViewLoader
                 int dateToUser = toLocalTime.ToOADate().ToJson();
                 foreach (var shift in DayStartShift.GetAllShiftsForRange(dateFromUser, dateToUser, _globalAppSettings.ShiftStartTime))
                 {
-                    int start = shift.Start;
-                    int end = shift.End;
 
                     foreach (Timeline timeline in timelinesWithTimestamps.Keys)
                     {
@@ -69,8 +67,8 @@ public class ExchangeCalendarDayViewLoader : IDayViewLoader
                         var item = (
                             from act in ExchangeCalendarImporter.GetEvents(exchangeTimeline,
                                 () => _timelineEntityFactory.Create<Group>(timeline), () => _timelineEntityFactory.Create<Activity>(timeline),
-                                start.AsStartDateTime(shift.DayStartShift), end.AsEndDateTime(shift.DayStartShift),
-                                _office365CalenderService, _iIpe.Decrypt, shift.DayStartShift)
+                                shift.Start.AsStartDateTime(shift.DayStartShift), shift.End.AsEndDateTime(shift.DayStartShift),
+                                _office365CalenderService, _passwordProtection.Decrypt, shift.DayStartShift)
                             orderby act.EndTime
                             select act).ToArray();
                         dictionary[timeline] = new DayViewLoadResult(item, new Folder[0], null);

@@ -24,9 +24,9 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
         private readonly DataAccessApi dataAccessApi;
 
-        public Office365CalendarService(Office365Credentials globCredentials, Office365Authentication authentication, TimelinesMessageClient timelinesMessageClient, DataAccessApi dataAccessApi)
+        public Office365CalendarService(Office365Credentials credentials, Office365Authentication authentication, TimelinesMessageClient timelinesMessageClient, DataAccessApi dataAccessApi)
         {
-            credentials = globCredentials;
+            this.credentials = credentials;
             this.authentication = authentication;
             this.timelinesMessageClient = timelinesMessageClient;
             this.dataAccessApi = dataAccessApi;
@@ -39,18 +39,16 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         {
             await EnsureAuthenticatedAsync(timeline).ConfigureAwait(false);
             var timelineCalendarIds = timeline?.SelectedCalendars;
-            var calsWithItems = dataAccessApi.GetCalendars(this.credentials.AccessToken);
-            var cals = (await calsWithItems.ConfigureAwait(false));
+            var cals = await dataAccessApi.GetCalendars(this.credentials.AccessToken).ConfigureAwait(false);
             // With no calendars selected on the timeline, only the default calendar is returned;
             // otherwise only calendars whose ids are selected, and selected ids with no matching
             // calendar are ignored.
             var filteredCalendars = cals.Where(c => EnumerableHelper.IsNullOrEmpty(timelineCalendarIds) ? c.IsDefault : timelineCalendarIds.Contains(c.Id)).ToList();
             foreach (Office365Calendar calendar in filteredCalendars)
             {
-                var calendarItemsWithItems = GetCalendarItemsAsync(calendar.Id, from, to);
                 // Reads all items of one calendar before yielding it, so each result holds a
                 // complete item list.
-                var calendarItems = await calendarItemsWithItems.ToArrayAsync();
+                var calendarItems = await GetCalendarItemsAsync(calendar.Id, from, to).ToArrayAsync();
                 yield return new CalendarWithItems(calendar, calendarItems);
             }
 
@@ -74,7 +72,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         public async Task<Office365CalendarViewModelItem[]> GetCalendarViewModelItems()
         {
             // Calendars without a color get the default Office 365 color; all start unchecked.
-            var calendars = (await GetCalendars().ConfigureAwait(false))
+            return (await GetCalendars().ConfigureAwait(false))
                 .Select(a => new Office365CalendarViewModelItem
                 {
                     Id = a.Id,
@@ -83,7 +81,6 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                     CalendarColor = ClientColorHelper.FromArgb(a.Color.IsNullOrEmpty() ? Office365DefaultCalendarColor.Get() : ColorHelper.ToArgb(a.Color))
                 })
                 .ToArray();
-            return calendars;
         }
 
         private async Task EnsureAuthenticatedAsync(ExchangeCalendarTimeline? timeline, CancellationToken cancellationToken = default)

@@ -74,7 +74,7 @@ public class AddExchangeCalendarSourceTimelineViewModel : WizardModel<TimelineEd
     #region Fields for connection result page
 
     private bool _connectionStatusVisible;
-    private bool _authResult;
+    private bool _isAuthSuccess;
 
     public bool ConnectionStatusVisible
     {
@@ -90,12 +90,12 @@ public class AddExchangeCalendarSourceTimelineViewModel : WizardModel<TimelineEd
 
     public bool IsAuthSuccess
     {
-        get => _authResult;
+        get => _isAuthSuccess;
         set
         {
-            if (_authResult == value)
+            if (_isAuthSuccess == value)
                 return;
-            _authResult = value;
+            _isAuthSuccess = value;
             OnPropertyChanged(nameof(IsAuthSuccess));
         }
     }  
@@ -270,7 +270,7 @@ public class AddExchangeCalendarSourceTimelineViewModel : WizardModel<TimelineEd
             CalendarListVisible = false;
             // ConfigureAwait(false) means this may run off the UI thread, so re-enabling the
             // command is marshalled to the dispatcher.
-            Application.Current.Dispatcher.Invoke(CanTestConnection);
+            Application.Current.Dispatcher.Invoke(EnableTestConnection);
         }
         finally
         {
@@ -310,15 +310,15 @@ public class AddExchangeCalendarSourceTimelineViewModel : WizardModel<TimelineEd
     /// </summary>
     public override Task<bool> CanMoveToNextPage()
     {
-        return Task.Run(MethodToReturnTrueOrFalse);
+        return Task.Run(CanMoveToNextPageOnDispatcher);
     }
 
-    private bool MethodToReturnTrueOrFalse()
+    private bool CanMoveToNextPageOnDispatcher()
     {
-        return Application.Current.Dispatcher.Invoke(OnItCanMoveToNextPage);
+        return Application.Current.Dispatcher.Invoke(CheckCanMoveToNextPage);
     }
 
-    private bool OnItCanMoveToNextPage()
+    private bool CheckCanMoveToNextPage()
     {
         // A missing or non-numeric interval is replaced with "0" before saving. This keeps the
         // int.Parse calls later from throwing. An empty value would mean 60 seconds, but after
@@ -328,7 +328,7 @@ public class AddExchangeCalendarSourceTimelineViewModel : WizardModel<TimelineEd
             UpdateInterval = "0";
         }
 
-        if (!AuthenticateTheUserAndFinishTheJobOfTheDialog())
+        if (!CreateOrUpdateTimeline())
         {
             // When the failure came from having no calendar selected, that message is shown
             // instead of the connection status, so only one of the two is visible.
@@ -358,7 +358,7 @@ public class AddExchangeCalendarSourceTimelineViewModel : WizardModel<TimelineEd
         }
     }
     
-    private bool CanTestConnection()
+    private bool EnableTestConnection()
     {
         return (TestConnectionCommand.CanExecute = true);
     }
@@ -368,7 +368,7 @@ public class AddExchangeCalendarSourceTimelineViewModel : WizardModel<TimelineEd
     /// This returns false, keeping the wizard open, when no calendar is checked or when saving
     /// throws. In the second case the exception is surfaced through Error and IsAuthSuccess.
     /// </summary>
-    private bool AuthenticateTheUserAndFinishTheJobOfTheDialog()
+    private bool CreateOrUpdateTimeline()
     {
         try
         {

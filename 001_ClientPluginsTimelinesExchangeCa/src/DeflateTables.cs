@@ -2,9 +2,9 @@ using System;
 
 internal sealed class DeflateTables
 {
-	internal static an[] FixedLiteralNodes;
+	internal static HuffmanCode[] FixedLiteralNodes;
 
-	internal static an[] FixedDistanceNodes;
+	internal static HuffmanCode[] FixedDistanceNodes;
 
 	internal static HuffmanTreePair FixedTrees;
 
@@ -20,8 +20,8 @@ internal sealed class DeflateTables
 
 	static DeflateTables()
 	{
-		FixedLiteralNodes = new an[288];
-		FixedDistanceNodes = new an[32];
+		FixedLiteralNodes = new HuffmanCode[288];
+		FixedDistanceNodes = new HuffmanCode[32];
 
 		CodeLengthOrder = new int[19] { 16, 17, 18, 0, 8, 7, 9, 6, 10, 5, 11, 4, 12, 3, 13, 2, 14, 1, 15 };
 
@@ -63,28 +63,28 @@ internal sealed class DeflateTables
 
 		for (int i = 0; i <= 143; i++)
 		{
-			FixedLiteralNodes[i].mo = 48 + i;
-			FixedLiteralNodes[i].mp = 8;
+			FixedLiteralNodes[i].Code = 48 + i;
+			FixedLiteralNodes[i].Length = 8;
 		}
 		for (int i = 144; i <= 255; i++)
 		{
-			FixedLiteralNodes[i].mo = 400 + i - 144;
-			FixedLiteralNodes[i].mp = 9;
+			FixedLiteralNodes[i].Code = 400 + i - 144;
+			FixedLiteralNodes[i].Length = 9;
 		}
 		for (int i = 256; i <= 279; i++)
 		{
-			FixedLiteralNodes[i].mo = i - 256;
-			FixedLiteralNodes[i].mp = 7;
+			FixedLiteralNodes[i].Code = i - 256;
+			FixedLiteralNodes[i].Length = 7;
 		}
 		for (int i = 280; i <= 287; i++)
 		{
-			FixedLiteralNodes[i].mo = 192 + i - 280;
-			FixedLiteralNodes[i].mp = 8;
+			FixedLiteralNodes[i].Code = 192 + i - 280;
+			FixedLiteralNodes[i].Length = 8;
 		}
 		for (int i = 0; i <= 31; i++)
 		{
-			FixedDistanceNodes[i].mo = i;
-			FixedDistanceNodes[i].mp = 5;
+			FixedDistanceNodes[i].Code = i;
+			FixedDistanceNodes[i].Length = 5;
 		}
 
 		FixedTrees = CreateTreePair(FixedLiteralNodes, FixedDistanceNodes);
@@ -105,41 +105,41 @@ internal sealed class DeflateTables
 		int result = 0;
 		for (int i = 0; i < a.Length; i++)
 		{
-			result += a[i] * FixedLiteralNodes[i].mp;
+			result += a[i] * FixedLiteralNodes[i].Length;
 		}
 		for (int i = 0; i < b.Length; i++)
 		{
-			result += b[i] * FixedDistanceNodes[i].mp;
+			result += b[i] * FixedDistanceNodes[i].Length;
 		}
 		return result;
 	}
 
-	internal static an[] BuildNodes(int[] lengths)
+	internal static HuffmanCode[] BuildNodes(int[] lengths)
 	{
-		an[] array = new an[lengths.Length];
+		HuffmanCode[] array = new HuffmanCode[lengths.Length];
 		for (int i = 0; i < lengths.Length; i++)
 		{
-			array[i].mp = lengths[i];
+			array[i].Length = lengths[i];
 		}
 		AssignCodeLengths(array);
 		return array;
 	}
 
-	internal static void AssignCodeLengths(an[] nodes)
+	internal static void AssignCodeLengths(HuffmanCode[] nodes)
 	{
-		int maxLength = nodes[0].mp;
+		int maxLength = nodes[0].Length;
 		for (int i = 1; i < nodes.Length; i++)
 		{
-			if (maxLength < nodes[i].mp)
+			if (maxLength < nodes[i].Length)
 			{
-				maxLength = nodes[i].mp;
+				maxLength = nodes[i].Length;
 			}
 		}
 
 		int[] lengthCounts = new int[maxLength + 1];
 		for (int i = 0; i < nodes.Length; i++)
 		{
-			lengthCounts[nodes[i].mp]++;
+			lengthCounts[nodes[i].Length]++;
 		}
 
 		int[] nextCode = new int[maxLength + 1];
@@ -153,16 +153,16 @@ internal sealed class DeflateTables
 
 		for (int i = 0; i < nodes.Length; i++)
 		{
-			int length = nodes[i].mp;
+			int length = nodes[i].Length;
 			if (length != 0)
 			{
-				nodes[i].mo = nextCode[length];
+				nodes[i].Code = nextCode[length];
 				nextCode[length]++;
 			}
 		}
 	}
 
-	internal static HuffmanTreePair CreateTreePair(an[] literals, an[] distances)
+	internal static HuffmanTreePair CreateTreePair(HuffmanCode[] literals, HuffmanCode[] distances)
 	{
 		return new HuffmanTreePair
 		{
@@ -171,13 +171,13 @@ internal sealed class DeflateTables
 		};
 	}
 
-	internal static HuffmanNode BuildSymbolTree(an[] nodes)
+	internal static HuffmanNode BuildSymbolTree(HuffmanCode[] nodes)
 	{
 		SymbolEntry[] entries = new SymbolEntry[nodes.Length];
 		int count = 0;
 		for (int i = 0; i < nodes.Length; i++)
 		{
-			if (nodes[i].mp > 0)
+			if (nodes[i].Length > 0)
 			{
 				SymbolEntry entry = default(SymbolEntry);
 				entry.Node = nodes[i];
@@ -199,13 +199,13 @@ internal sealed class DeflateTables
 		for (int i = 0; i < count; i++)
 		{
 			SymbolEntry entry = entries[i];
-			if (entry.Node.mp == depth && entry.Node.mo == prefix)
+			if (entry.Node.Length == depth && entry.Node.Code == prefix)
 			{
 				node.IsLeaf = true;
 				node.Symbol = entry.Code;
 				continue;
 			}
-			if (((entry.Node.mo >> (entry.Node.mp - depth - 1)) & 1) != 0)
+			if (((entry.Node.Code >> (entry.Node.Length - depth - 1)) & 1) != 0)
 			{
 				ones[onesCount++] = entry;
 			}
@@ -471,7 +471,7 @@ internal sealed class DeflateTables
 
 	private struct SymbolEntry
 	{
-		internal an Node;
+		internal HuffmanCode Node;
 
 		internal ushort Code;
 	}

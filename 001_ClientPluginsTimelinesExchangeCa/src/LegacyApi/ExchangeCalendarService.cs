@@ -11,12 +11,12 @@ public class ExchangeCalendarService
     public static IEnumerable<CalendarItemType> GetCalendarItems(string username, string password, DateTime from,
         DateTime to)
     {
-        Uri _EndPoint = new Uri(Oblatix.CyveTor.Shared.AppSettings.GlobalAppSettings.Current?.GetSnapshot().Get<string?>("ExchangeCalendar-EwsEndpoint") ?? "https://outlook.office365.com/EWS/Exchange.asmx");
+        Uri endpoint = new Uri(Oblatix.CyveTor.Shared.AppSettings.GlobalAppSettings.Current?.GetSnapshot().Get<string?>("ExchangeCalendar-EwsEndpoint") ?? "https://outlook.office365.com/EWS/Exchange.asmx");
         var basicHttpBinding = new BasicHttpBinding();
         // With transport security, the Basic credentials only travel over HTTPS.
         basicHttpBinding.Security.Mode = BasicHttpSecurityMode.Transport;
         basicHttpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Basic;
-        var endpointAddress = new EndpointAddress(_EndPoint);
+        var endpointAddress = new EndpointAddress(endpoint);
         using var port = new ExchangeServicePortTypeClient(basicHttpBinding, endpointAddress);
         {
             port.ClientCredentials.UserName.UserName = username;
