@@ -70,7 +70,7 @@ public class GoogleCalendarImporter
                         // repeat across calendars.
                         activity.SourceId = $"{group.GroupId}_{a.Id}";
                         activity.DisplayName = a.Summary +
-                                               (string.IsNullOrEmpty(a.Location) ? $"" : $" (Location: {a.Location})");
+                                               (string.IsNullOrEmpty(a.Location) ? "" : $" (Location: {a.Location})");
                         var activityDescription = a.Description;
                         activity.DetailsDescription = activity.DisplayName.GetPluginDetailsDescription(activityDescription);
                         activity.TooltipDescription = activity.DisplayName.GetPluginTooltipDescription(activityDescription);

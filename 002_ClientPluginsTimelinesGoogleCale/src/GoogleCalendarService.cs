@@ -46,13 +46,12 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 var scopes = new[] { CalendarService.Scope.CalendarReadonly };
                 // timelineKey is the user key for the stored token, so each timeline signs in
                 // separately; without a saved token the browser sign-in opens.
-                var userCredential = await GoogleWebAuthorizationBroker.AuthorizeAsync(
+                return await GoogleWebAuthorizationBroker.AuthorizeAsync(
                     clientSecrets,
                     scopes,
                     timelineKey,
                     cancellationToken,
                     dataStore).ConfigureAwait(false);
-                return userCredential;
             }
             catch (ArgumentException)
             {
@@ -80,8 +79,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
         {
             CalendarService calendarService = await GetCalendarService(timelineKey).ConfigureAwait(false);
             CalendarList listResults = await GoogleApiService.GetCalendarListAsync(calendarService);
-            IEnumerable<GoogleCalendarListItem> calendars = listResults.Items.Select(CreateCalendarListItem);
-            return calendars.ToArray();
+            return listResults.Items.Select(CreateCalendarListItem).ToArray();
         }
 
         private async Task SetCalendarColors(string timelineKey)
@@ -95,12 +93,11 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             // CancellationToken.None means a waiting browser sign-in cannot be cancelled from
             // here.
             var credential = await GetCredentialsAsync(timelineKey, CancellationToken.None);
-            var calendarService = new CalendarService(new Google.Apis.Services.BaseClientService.Initializer()
+            return new CalendarService(new Google.Apis.Services.BaseClientService.Initializer()
                                                        {
                                                            HttpClientInitializer = credential,
                                                            ApplicationName = "Google.Apis.Calendar.v3 settings page"
                                                        });
-            return calendarService;
         }
 
         /// <summary>

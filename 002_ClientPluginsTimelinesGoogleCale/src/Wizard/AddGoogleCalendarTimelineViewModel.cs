@@ -189,12 +189,12 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             {
                 this.ConnectionStatusVisible = true;
 
-                var g = this.State.EditedTimeline as GoogleCalendarTimeline;
+                var editedTimeline = this.State.EditedTimeline as GoogleCalendarTimeline;
                 GoogleCalendarListItem[] allCalendarLists;
-                if (g != null)
+                if (editedTimeline != null)
                 {
                     allCalendarLists =
-                        await this.googleCalendarService.GetCalendarList(g.TimelineKey);
+                        await this.googleCalendarService.GetCalendarList(editedTimeline.TimelineKey);
                 }
                 else
                 {
@@ -205,11 +205,11 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 
                 // Pre-ticks the calendars already chosen for an edited timeline; a new timeline
                 // starts with none ticked.
-                if (g?.CalendarsToShow != null)
+                if (editedTimeline?.CalendarsToShow != null)
                     this.CalendarList.Each(
                         c =>
                         {
-                            if (g.CalendarsToShow.Contains(c.Id))
+                            if (editedTimeline.CalendarsToShow.Contains(c.Id))
                                 c.IsChecked = true;
                         });
             }
