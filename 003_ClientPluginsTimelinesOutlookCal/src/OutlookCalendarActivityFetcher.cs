@@ -41,7 +41,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 			{
 				// Each day is fetched separately using the day-start shift, so a day's window
 				// begins at the shifted hour rather than midnight.
-				var outlookCalendarEvents = OutlookCalendarImporter.GetEvents(outlookCalendarTimeline.OutlookCalendars, outlookCalendarTimeline.UseCategories, () => _timelineEntityFactory.Create<Group>(outlookCalendarTimeline), () => _timelineEntityFactory.Create<Activity>(outlookCalendarTimeline), date.AsStartDateTime((TimeSpan)dayStartShift), date.AsEndDateTime((TimeSpan)dayStartShift), (TimeSpan)dayStartShift);
+				var outlookCalendarEvents = OutlookCalendarImporter.GetEvents(outlookCalendarTimeline.OutlookCalendars, outlookCalendarTimeline.UseCategories, () => _timelineEntityFactory.Create<Group>(outlookCalendarTimeline), () => _timelineEntityFactory.Create<Activity>(outlookCalendarTimeline), date.AsStartDateTime(dayStartShift), date.AsEndDateTime(dayStartShift), dayStartShift);
 				// Orders within one day only; together with the descending loop this yields all
 				// events newest first.
 				foreach (var outlookCalendarEvent in outlookCalendarEvents.OrderByDescending(a => a.EndTime))

@@ -46,8 +46,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 							var dayStartShift = _globalAppSettings.GetSnapshot().GetDayStartShift();
 							onLoadComplete(
 								new[] { timeline }.ToDictionary(t => t,
-									t => (DayViewLoadResult)new DayViewLoadResult(OutlookCalendarImporter.GetEvents(outlookCalendarTimeline.OutlookCalendars, outlookCalendarTimeline.UseCategories, () => _timelineEntityFactory.Create<Group>(outlookCalendarTimeline), () => _timelineEntityFactory.Create<Activity>(outlookCalendarTimeline), fromLocalTime,
-										toLocalTime, (TimeSpan)dayStartShift), Array.Empty<Folder>(), null)), null);
+									t => new DayViewLoadResult(OutlookCalendarImporter.GetEvents(outlookCalendarTimeline.OutlookCalendars, outlookCalendarTimeline.UseCategories, () => _timelineEntityFactory.Create<Group>(outlookCalendarTimeline), () => _timelineEntityFactory.Create<Activity>(outlookCalendarTimeline), fromLocalTime,
+										toLocalTime, dayStartShift), Array.Empty<Folder>(), null)), null);
 						}
 						catch (Exception ex)
 						{

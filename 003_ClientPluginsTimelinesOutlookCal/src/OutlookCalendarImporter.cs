@@ -25,14 +25,14 @@ namespace ClientPlugins.Timelines.OutlookCalendar
         /// </summary>
         public static Activity[] GetEvents(List<OutlookCalendar> outlookCalendars, bool useCategories, Func<Group> getNewGroup, Func<Activity> getNewActivity, DateTime from, DateTime to, TimeSpan dayStartShift)
         {
-            object outlook1 = null;
+            object outlook = null;
             try
             {
                 try
                 {
                     try
                     {
-                        outlook1 = MarshalEx.GetActiveObject("Outlook.Application");
+                        outlook = MarshalEx.GetActiveObject("Outlook.Application");
                     }
                     catch (FileNotFoundException ex)
                     {
@@ -41,7 +41,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                         // to starting a new instance below.
                         if (!ex.Message.Contains("(Exception from HRESULT: 0x800401E3 (MK_E_UNAVAILABLE))")) throw;
                         ApplicationLog.WriteError(ex);
-                        outlook1 = MarshalEx.GetActiveObject("Outlook.Application");
+                        outlook = MarshalEx.GetActiveObject("Outlook.Application");
                     }
                 }
                 catch (COMException ex)
@@ -49,9 +49,9 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     ApplicationLog.WriteError(ex);
                     var type = Type.GetTypeFromProgID("Outlook.Application");
                     // No running client could be reached, so a new instance is created instead.
-                    outlook1 = Activator.CreateInstance(type);
+                    outlook = Activator.CreateInstance(type);
                 }
-                var session = outlook1.GetType().InvokeMember("Session", BindingFlags.GetProperty, null, outlook1, Array.Empty<object>());
+                var session = outlook.GetType().InvokeMember("Session", BindingFlags.GetProperty, null, outlook, Array.Empty<object>());
                 var activities = new List<Activity>();
                 var outlookGroups = new OutlookGroups();
 
@@ -91,7 +91,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     // A null id selects the default calendar; otherwise the folder is looked up by
                     // its stored entry id.
                     var folder = outlookCalendar.OutlookCalendarId == null
-                        ? session.GetType().InvokeMember("GetDefaultFolder", BindingFlags.InvokeMethod, null, session, new object[] { (object) 9 })
+                        ? session.GetType().InvokeMember("GetDefaultFolder", BindingFlags.InvokeMethod, null, session, new object[] { 9 })
                         : session.GetType().InvokeMember("GetFolderFromID", BindingFlags.InvokeMethod, null, session, new object[] { outlookCalendar.OutlookCalendarId });
 
                     object outlookItems = folder.GetType().InvokeMember("Items", BindingFlags.GetProperty, null, folder, null);
@@ -210,8 +210,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar
             }
             finally
             {
-                if (outlook1 != null)
-                    Marshal.ReleaseComObject(outlook1);
+                if (outlook != null)
+                    Marshal.ReleaseComObject(outlook);
             }
         }
 
