@@ -40,7 +40,7 @@ namespace CyveTor.ClientPlugins.Timelines.FileSource
                 .SelectMany(e =>
                 {
                     Group group;
-                    if (string.IsNullOrEmpty(e.Key) || string.IsNullOrWhiteSpace(e.Key))
+                    if (string.IsNullOrWhiteSpace(e.Key))
                     {
                         group = defaultGroup;
                     }

@@ -21,8 +21,8 @@ namespace CyveTor.ClientPlugins.Timelines.FileSource
         private readonly IDisposable _delayedCacheUpdateByFileSourceSubscription;
 
         private readonly Subject<FileChangedEvent> _fileChangedSubject = new Subject<FileChangedEvent>();
-        private readonly LruCache<string, (FileInfo FileInfo, FileChangeWatcher? FileChangeWatcher, IDisposable? CacheUpdattedSubscription, CsvFileSourceSettingsDto Settings, CsvLineCacheEntry[])> _parsedEntriesCache =
-            new LruCache<string, (FileInfo FileInfo, FileChangeWatcher? FileChangeWatcher, IDisposable? CacheUpdattedSubscription, CsvFileSourceSettingsDto Settings, CsvLineCacheEntry[])>(default, default, default);
+        private readonly LruCache<string, (FileInfo FileInfo, FileChangeWatcher? FileChangeWatcher, IDisposable? FileUpdatedSubscription, CsvFileSourceSettingsDto Settings, CsvLineCacheEntry[] Rows)> _parsedEntriesCache =
+            new(default, default, default);
         private readonly object _syncRoot = new object();
 
         public FileSourceCache(ILogger<FileSourceCache> logger, IObserver<FileSourceCacheUpdated> fileSourceCacheUpdatedObserver)
@@ -76,7 +76,7 @@ namespace CyveTor.ClientPlugins.Timelines.FileSource
                         // difference re-parses.
                         if (entry.FileInfo.Length == fileInfo.Length && entry.FileInfo.LastWriteTimeUtc == fileInfo.LastWriteTimeUtc && entry.Settings.Equals(parseSettings))
                         {
-                            return entry.Item5;
+                            return entry.Rows;
                         }
                     }
 
@@ -86,7 +86,7 @@ namespace CyveTor.ClientPlugins.Timelines.FileSource
 
                     // File changed since last read
                     var fileChangeWatcher = entry.FileChangeWatcher;
-                    var fileUpdatedSubscription = entry.CacheUpdattedSubscription;
+                    var fileUpdatedSubscription = entry.FileUpdatedSubscription;
                     // An existing watcher is kept, so a file has at most one watcher however often
                     // it is re-parsed.
                     if (fileChangeWatcher == null)
@@ -123,7 +123,7 @@ namespace CyveTor.ClientPlugins.Timelines.FileSource
                     var value = (fileInfo, fileChangeWatcher, fileUpdatedSubscription, parseSettings, rows);
                     // Parsing runs inside the lock, so every other call waits until it finishes.
                     _parsedEntriesCache[fileName] = value;
-                    return value.Item5;
+                    return rows;
                 }
             }
             finally
@@ -151,7 +151,7 @@ namespace CyveTor.ClientPlugins.Timelines.FileSource
                     return;
                 }
 
-                entry.CacheUpdattedSubscription?.Dispose();
+                entry.FileUpdatedSubscription?.Dispose();
                 entry.FileChangeWatcher?.Dispose();
                 _parsedEntriesCache.Remove(fileName);
             }
