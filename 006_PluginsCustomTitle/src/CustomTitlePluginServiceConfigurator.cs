@@ -18,11 +18,11 @@ public class CustomTitlePluginServiceConfigurator : IServiceConfigurator
     {
         // One instance of each retriever is shared by all registrations.
         var recentFileRetriever = new JumpListRecentFileRetriever();
-        var customTitleRetrieve = new CustomTitleRetreiver(_pluginContext.AssemblyDir, _pluginContext.ContentDir, recentFileRetriever);
-        services.AddSingleton(customTitleRetrieve);
+        var customTitleRetriever = new CustomTitleRetreiver(_pluginContext.AssemblyDir, _pluginContext.ContentDir, recentFileRetriever);
+        services.AddSingleton(customTitleRetriever);
         // Registering the same object under its own type and under IDocumentRetreiver makes both
         // resolve to a single instance.
-        services.AddSingleton<IDocumentRetreiver>(customTitleRetrieve);
+        services.AddSingleton<IDocumentRetreiver>(customTitleRetriever);
         services.AddSingleton(recentFileRetriever);
     }
 }

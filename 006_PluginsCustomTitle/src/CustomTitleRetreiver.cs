@@ -91,14 +91,12 @@ namespace Plugins.CustomTitle
 
 						if ( null != rule.GroupReplacement )
 						{
-							String documentName2;
-							if ( false == TransformNormal( application.WindowTitle, rule.GroupPattern, rule.GroupReplacement, out documentName2 ) )
+							if ( false == TransformNormal( application.WindowTitle, rule.GroupPattern, rule.GroupReplacement, out documentName ) )
 							{
 								// When the group pattern has a replacement but does not match the
 								// title, this rule is skipped.
 								continue;
 							}
-							documentName = documentName2;
 						}
 						else
 						{
@@ -123,14 +121,12 @@ namespace Plugins.CustomTitle
 						{
 							if ( null != rule.NameReplacement )
 							{
-								String documentType2;
-								if ( false == TransformNormal( application.WindowTitle, rule.NamePattern, rule.NameReplacement, out documentType2 ) )
+								if ( false == TransformNormal( application.WindowTitle, rule.NamePattern, rule.NameReplacement, out documentType ) )
 								{
 									// A name pattern with a replacement that does not match skips
 									// the rule even when a group name was found.
 									continue;
 								}
-								documentType = documentType2;
 							}
 							else
 							{
@@ -161,9 +157,7 @@ namespace Plugins.CustomTitle
 						{
 							if ( _jumpListRecentFileRetriever.IsEnabled )
 							{
-								var result = _jumpListRecentFileRetriever.GetRecentFilePathDocument( documentName, application.ProcessId.Value );
-								var documentWithFilePath = result.Item1;
-								var usingJumpListCache = result.Item2;
+								var (documentWithFilePath, usingJumpListCache) = _jumpListRecentFileRetriever.GetRecentFilePathDocument( documentName, application.ProcessId.Value );
 								var documentInfo = new DocumentInfo
 								{
 									DocumentGroupName = documentName,
@@ -204,10 +198,10 @@ namespace Plugins.CustomTitle
 		/// Reports whether the pattern matched at least once; the title is passed through Result
 		/// for every match, and unmatched text is kept.
 		/// </summary>
-		private bool TransformNormal(string title, string by, string replacement, out string result)
+		private bool TransformNormal(string title, string pattern, string replacement, out string result)
 		{
 			int replacementCount = 0;
-			result = Regex.Replace( title, by, match =>
+			result = Regex.Replace( title, pattern, match =>
 			{
 				replacementCount++;
 				return match.Result( replacement );
@@ -276,7 +270,7 @@ namespace Plugins.CustomTitle
 				} );
 				return content
 					.Split( new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries )
-					.Where( x => !x.StartsWith( "#" ) && x.IndexOfAny( new[] { '\t' } ) > 0 )
+					.Where( x => !x.StartsWith( "#" ) && x.IndexOf( '\t' ) > 0 )
 					.Select( x =>
 					{
 						string[] split = x.Split( '\t' );
@@ -310,7 +304,7 @@ namespace Plugins.CustomTitle
 			// Blank or whitespace fields count as absent, which selects the match-group path over
 			// replacement.
 			string value = split[index]?.Trim();
-			if ( value != null && !string.IsNullOrEmpty( value ) )
+			if ( !string.IsNullOrEmpty( value ) )
 			{
 				return value;
 			}
