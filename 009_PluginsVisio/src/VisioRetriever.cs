@@ -33,12 +33,12 @@ public class VisioRetriever : DocumentRetreiverBase
                 DocumentName = fullName,
                 DocumentType = "Visio"
             };
-            shapeCache[application.WindowTitle] = document;
+            _cache[application.WindowTitle] = document;
             return document;
         }
         catch (System.Runtime.InteropServices.COMException e) when ((uint)e.HResult == RPC_E_SERVERCALL_RETRYLATER)
         {
-            return shapeCache.GetValueOrDefault(application.WindowTitle);
+            return _cache.GetValueOrDefault(application.WindowTitle);
         }
         finally
         {
@@ -47,5 +47,5 @@ public class VisioRetriever : DocumentRetreiverBase
         }
     }
 
-    private readonly Dictionary<string, DocumentInfo?> shapeCache = new();
+    private readonly Dictionary<string, DocumentInfo?> _cache = new();
 }
