@@ -139,9 +139,9 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                     newActivity.DisplayName = item.Subject + (
                         string.IsNullOrEmpty(item.Location?.DisplayName)
                         ? ""
-                        : ", " + item.Location.DisplayName + ""
+                        : ", " + item.Location.DisplayName
                     ) + (item.Categories != null && item.Categories.Count > 0
-                        ? " (Categories: " + String.Join(", ", (List<object>)item.Categories) + ")"
+                        ? " (Categories: " + String.Join(", ", item.Categories) + ")"
                         : ""
                     );
                     newActivity.Group = defaultGroup;
@@ -223,7 +223,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 newActivity.DisplayName = item.Subject + (
                     string.IsNullOrEmpty(item.Location)
                         ? ""
-                        : ", " + item.Location + ""
+                        : ", " + item.Location
                 );
                 // Legacy format differs from the token path: "Sync, Room 2, (A, B)".
                 if (item.Categories != null && item.Categories.Length > 0)

@@ -201,7 +201,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                 timeline.UseCategories = UseCategories;
 
                 timeline.OutlookCalendars = checkedCalendars;
-                var events = OutlookCalendarImporter.GetEvents(
+                OutlookCalendarImporter.GetEvents(
                     checkedCalendars,
                     UseCategories,
                     () => timelineEntityFactory.Create<Group>(timeline), () => timelineEntityFactory.Create<Activity>(timeline),
