@@ -24,9 +24,9 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
         private readonly DataAccessApi dataAccessApi;
 
-        public Office365CalendarService(Office365Credentials credentials, Office365Authentication authentication, TimelinesMessageClient timelinesMessageClient, DataAccessApi dataAccessApi)
+        public Office365CalendarService(Office365Credentials globCredentials, Office365Authentication authentication, TimelinesMessageClient timelinesMessageClient, DataAccessApi dataAccessApi)
         {
-            this.credentials = credentials;
+            credentials = globCredentials;
             this.authentication = authentication;
             this.timelinesMessageClient = timelinesMessageClient;
             this.dataAccessApi = dataAccessApi;
